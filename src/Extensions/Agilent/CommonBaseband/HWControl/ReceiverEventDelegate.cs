@@ -1,0 +1,6 @@
+namespace Agilent.CommonBaseband.HWControl
+{
+    /// <summary>	
+    /// </summary>
+    public delegate void ReceiverEventDelegate(object sender, ReceiverEventArgs eventFlags);
+}

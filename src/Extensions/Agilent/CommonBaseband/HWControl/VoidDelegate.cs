@@ -1,0 +1,6 @@
+namespace Agilent.CommonBaseband.HWControl
+{
+    /// <summary>	
+    /// </summary>
+    internal delegate void VoidDelegate();
+}

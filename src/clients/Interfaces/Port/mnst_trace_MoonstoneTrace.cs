@@ -1,0 +1,99 @@
+namespace Agilent.CommonBaseband.HWControl {
+    using System;
+    using System.Collections;
+    using System.Diagnostics;
+
+    public class MoonstoneTrace
+    {
+        private string m_name;
+
+        internal MoonstoneTrace(string name)
+        {
+            this.m_name = "Moonstone" + name;
+            this.Filename = this.m_name + "Trace.txt";
+            this.Source = new MoonstoneTraceSource(this.m_name);
+            this.ReadLogLength = 8;
+            this.ReadFifoLogLength = 8;
+            this.WriteLogLength = 8;
+            this.WriteFifoLogLength = 8;
+            if ((this.Source.Listeners.Count == 1) && (this.Source.Listeners[0] is DefaultTraceListener))
+            {
+                this.Source.Listeners.RemoveAt(0);
+            }
+        }
+
+        public MoonstoneTraceSource Source { get; private set; }
+
+        public PortTrace Port { get; private set; }
+
+        public string Filename { get; set; }
+
+        public int ReadLogLength { get; set; }
+
+        public int ReadFifoLogLength { get; set; }
+
+        public int WriteLogLength { get; set; }
+
+        public int WriteFifoLogLength { get; set; }
+
+        internal void GetConfigSettings()
+        {
+            foreach (DictionaryEntry entry in this.Source.Attributes)
+            {
+                int num;
+                if (((string)entry.Key == "readLogLength") && int.TryParse((string)entry.Value, out num))
+                {
+                    this.ReadLogLength = num;
+                    continue;
+                }
+                if (((string)entry.Key == "readFifoLogLength") && int.TryParse((string)entry.Value, out num))
+                {
+                    this.ReadFifoLogLength = num;
+                    continue;
+                }
+                if (((string)entry.Key == "writeLogLength") && int.TryParse((string)entry.Value, out num))
+                {
+                    this.WriteLogLength = num;
+                    continue;
+                }
+                if (((string)entry.Key == "writeFifoLogLength") && int.TryParse((string)entry.Value, out num))
+                {
+                    this.WriteFifoLogLength = num;
+                }
+            }
+        }
+
+        public IPort EnableTracing(IPort ioPort)
+        {
+            if (this.Source.Listeners.Count == 0)
+            {
+                TextWriterTraceListener listener = new TextWriterTraceListener(this.Filename);
+                this.Source.Listeners.Add(listener);
+            }
+            this.Source.Switch.Level = SourceLevels.Verbose;
+            DateTime now = DateTime.Now;
+            this.Source.TraceInformation("Trace enabled " + now.ToShortDateString() + " " + now.ToLongTimeString());
+            this.Port = new PortTrace(ioPort, this.Source);
+            this.Port.ReadLogLength = this.ReadLogLength;
+            this.Port.ReadFifoLogLength = this.ReadFifoLogLength;
+            this.Port.WriteLogLength = this.WriteLogLength;
+            this.Port.WriteFifoLogLength = this.WriteFifoLogLength;
+            this.Port.DisconnectEvent += new EventHandler(this.Port_DisconnectEvent);
+            return this.Port;
+        }
+
+        private void Port_DisconnectEvent(object sender, EventArgs e)
+        {
+            this.DisableTracing();
+        }
+
+        public void DisableTracing()
+        {
+            DateTime now = DateTime.Now;
+            this.Source.TraceInformation("Trace disabled " + now.ToShortDateString() + " " + now.ToLongTimeString());
+            this.Source.Switch.Level = SourceLevels.Off;
+            this.Source.Flush();
+            this.Port = null;
+        }
+    }
+}
