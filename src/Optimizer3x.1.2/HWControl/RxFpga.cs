@@ -1,7 +1,5 @@
 using System;
 using System.Reflection;
-using Agilent.CommonBaseband.Fpga;
-using Agilent.CommonBaseband.Interfaces;
 using System.Threading;
 
 

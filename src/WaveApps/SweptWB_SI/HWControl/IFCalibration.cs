@@ -1,5 +1,4 @@
 using Agilent.CommonBaseband.DspLib;
-using Agilent.CommonBaseband.Util;
 using Agilent.PhysicsServices;
 using System;
 using System.Threading;

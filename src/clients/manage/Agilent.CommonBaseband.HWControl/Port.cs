@@ -402,6 +402,7 @@ namespace Agilent.CommonBaseband.HWControl
 	public class PortLocal : Port, IPort, IDisposable
 	{
         const uint c_eventClearAddr = 24;
+        const uint c_fifoCountBaseAddr = 0x00020024;
 
         private DriverWrapper   m_Driver;
                             Log m_Log           = new Log();
@@ -441,7 +442,9 @@ namespace Agilent.CommonBaseband.HWControl
 				// and unmanaged resources.
 				if (disposing)
 				{
-					m_eventThread.Abort();
+					m_closing = true;
+					m_intMaskChangeEvent.Set();
+					m_eventThread.Join();
 					m_Driver.Close();
 					m_Driver.Dispose();
 					m_Log.Stop();
@@ -487,7 +490,7 @@ namespace Agilent.CommonBaseband.HWControl
             ParseTarget(target, out device, out baseIndex, out byteAddress);
             if (length <= 0)
                 return;
-            m_Driver.Read(baseIndex, byteAddress, (uint)length, data);
+            m_Driver.Read(baseIndex, byteAddress, (uint)length, data, offset);
             return;
         }
 
@@ -508,6 +511,14 @@ namespace Agilent.CommonBaseband.HWControl
 
         public void FlushFifo(uint target, int length, int msTimeout, WaitHandle abortEvent)
         {
+        }
+
+        /// <summary>The number of words waiting in a FIFO, read from its count register.</summary>
+        public uint CheckFifo(uint target, int msTimeout, WaitHandle abortEvent)
+        {
+            uint device, baseIndex, byteAddress;
+            ParseTarget(target, out device, out baseIndex, out byteAddress);
+            return (uint)m_Driver.ReadRegister(c_fifoCountBaseAddr + baseIndex * 4);
         }
 
         /// <summary>Read a number of 32-bit values from an IQ object.</summary>
@@ -757,6 +768,8 @@ namespace Agilent.CommonBaseband.HWControl
                 eventMask = (1 << triggered);
                 if (triggered >= 32)
                 {
+                    if (m_closing)
+                        return;
                     currentEventMask = m_intMask;
                 }
                 else

@@ -241,6 +241,13 @@ namespace Agilent.CommonBaseband.HWControl
     {
     }
 
+    public uint CheckFifo(UInt32 target, int msTimeout, WaitHandle abortEvent)
+    {
+        UInt32 Family, IntAddr, Group;
+        ParseTarget(target, out Family, out IntAddr, out Group);
+        return (uint)ReadRegister(BuildTarget(Family, 0, c_FifoCountBaseAddr + IntAddr * 4));
+    }
+
     public unsafe void ReadFifo(UInt32 target, Int32 length, IntPtr data, int msTimeout, WaitHandle abortEvent)
     {
         Int32[] buffer = new Int32[length];

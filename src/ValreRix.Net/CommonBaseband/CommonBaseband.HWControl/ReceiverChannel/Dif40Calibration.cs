@@ -1,5 +1,3 @@
-using Agilent.PhysicsServices.Utilities;
-using Dif40DataCollectionNamespace;
 
 namespace Agilent.CommonBaseband.HWControl
 {
