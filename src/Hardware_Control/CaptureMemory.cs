@@ -109,7 +109,7 @@ namespace Agilent.CommonBaseband.HWControl
         public CaptureMemorySegment Allocate(UInt32 minSize, CaptureMemoryType memoryType)
         {
             CaptureMemorySegment allocedSegment;
-            if (memoryType == CaptureMemoryType.Standard)
+            if (memoryType == CaptureMemoryType.Dram)
                 allocedSegment = Allocate(Utility.Log2Ceiling(minSize));
             else
             {

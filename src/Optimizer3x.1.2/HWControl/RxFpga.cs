@@ -5478,8 +5478,8 @@ namespace Agilent.CommonBaseband.HWControl
 
 			public Single QPDK0InitialChargeCoefficient
 			{
-				get{ return this.GetField<Single>(); } 
-				set{ this.SetField<Single>(value); } 
+				get{ return this.GetField(); } 
+				set{ this.SetField(value); } 
 			}
 		}
 
@@ -5494,8 +5494,8 @@ namespace Agilent.CommonBaseband.HWControl
 
 			public Single QPDK0FinalChargeCoefficient
 			{
-				get{ return this.GetField<Single>(); } 
-				set{ this.SetField<Single>(value); } 
+				get{ return this.GetField(); } 
+				set{ this.SetField(value); } 
 			}
 		}
 
@@ -5510,8 +5510,8 @@ namespace Agilent.CommonBaseband.HWControl
 
 			public Single QPDK1InitialChargeCoefficient
 			{
-				get{ return this.GetField<Single>(); } 
-				set{ this.SetField<Single>(value); } 
+				get{ return this.GetField(); } 
+				set{ this.SetField(value); } 
 			}
 		}
 
@@ -5526,8 +5526,8 @@ namespace Agilent.CommonBaseband.HWControl
 
 			public Single QPDK1FinalChargeCoefficient
 			{
-				get{ return this.GetField<Single>(); } 
-				set{ this.SetField<Single>(value); } 
+				get{ return this.GetField(); } 
+				set{ this.SetField(value); } 
 			}
 		}
 
@@ -5542,8 +5542,8 @@ namespace Agilent.CommonBaseband.HWControl
 
 			public Single QPDK1DischargeCoefficient
 			{
-				get{ return this.GetField<Single>(); } 
-				set{ this.SetField<Single>(value); } 
+				get{ return this.GetField(); } 
+				set{ this.SetField(value); } 
 			}
 		}
 		public class EMCTDQPDDecisionPointRegister : Register
@@ -5557,8 +5557,8 @@ namespace Agilent.CommonBaseband.HWControl
 
 			public Single QPDDecisionPoint
 			{
-				get{ return this.GetField<Single>(); } 
-				set{ this.SetField<Single>(value); } 
+				get{ return this.GetField(); } 
+				set{ this.SetField(value); } 
 			}
 		}
 
@@ -5589,8 +5589,8 @@ namespace Agilent.CommonBaseband.HWControl
 
 			public Single IndicatingMeterK0Coefficient
 			{
-				get{ return this.GetField<Single>(); } 
-				set{ this.SetField<Single>(value); } 
+				get{ return this.GetField(); } 
+				set{ this.SetField(value); } 
 			}
 		}
 
@@ -5605,8 +5605,8 @@ namespace Agilent.CommonBaseband.HWControl
 
 			public Single IndicatingMeterK1Coefficient
 			{
-				get{ return this.GetField<Single>(); } 
-				set{ this.SetField<Single>(value); } 
+				get{ return this.GetField(); } 
+				set{ this.SetField(value); } 
 			}
 		}
 
@@ -5621,8 +5621,8 @@ namespace Agilent.CommonBaseband.HWControl
 
 			public Single IndicatingMeterK2Coefficient
 			{
-				get{ return this.GetField<Single>(); } 
-				set{ this.SetField<Single>(value); } 
+				get{ return this.GetField(); } 
+				set{ this.SetField(value); } 
 			}
 		}
 
@@ -5685,8 +5685,8 @@ namespace Agilent.CommonBaseband.HWControl
 
 			public Single RMSAvgScaleFactor
 			{
-				get{ return this.GetField<Single>(); } 
-				set{ this.SetField<Single>(value); } 
+				get{ return this.GetField(); } 
+				set{ this.SetField(value); } 
 			}
 		}
 
@@ -5701,8 +5701,8 @@ namespace Agilent.CommonBaseband.HWControl
 
 			public Single RMSAvgMeterK0Coefficient
 			{
-				get{ return this.GetField<Single>(); } 
-				set{ this.SetField<Single>(value); } 
+				get{ return this.GetField(); } 
+				set{ this.SetField(value); } 
 			}
 		}
 
@@ -5717,8 +5717,8 @@ namespace Agilent.CommonBaseband.HWControl
 
 			public Single RMSAvgMeterK1Coefficient
 			{
-				get{ return this.GetField<Single>(); } 
-				set{ this.SetField<Single>(value); } 
+				get{ return this.GetField(); } 
+				set{ this.SetField(value); } 
 			}
 		}
 
@@ -5733,8 +5733,8 @@ namespace Agilent.CommonBaseband.HWControl
 
 			public Single RMSAvgMeterK2Coefficient
 			{
-				get{ return this.GetField<Single>(); } 
-				set{ this.SetField<Single>(value); } 
+				get{ return this.GetField(); } 
+				set{ this.SetField(value); } 
 			}
 		}
 
@@ -5812,8 +5812,8 @@ namespace Agilent.CommonBaseband.HWControl
 
 			public Single EMIAvgScaleFactor
 			{
-				get{ return this.GetField<Single>(); } 
-				set{ this.SetField<Single>(value); } 
+				get{ return this.GetField(); } 
+				set{ this.SetField(value); } 
 			}
 		}
 

@@ -1468,7 +1468,7 @@ namespace Agilent.CommonBaseband.HWControl {
             mMux.Apply(true);
             mCommand.Write(0x20);   // read spd
             int[] data = new int[32];
-            mIOPort.ReadFifo(Port.BuildTarget(3, 3, 0), 32, data, 0, 500);    // read in data from spd
+            mIOPort.ReadFifo(Port.BuildTarget(3, 3, 0), 32, data, 0, 500, null);    // read in data from spd
             mMux.Enable = TxMuxConnections.None;
             mMux.Apply(true);
             

@@ -117,6 +117,14 @@ namespace Agilent.CommonBaseband.HWControl
 		}
 
 		/// <summary>
+		/// Reads all register values for a given bank.
+		/// </summary>
+		public void Read()
+		{
+			Read(null);
+		}
+
+		/// <summary>
 		/// Writes all register values for a given bank.
 		/// </summary>
 		/// <param name="registerArray"></param>

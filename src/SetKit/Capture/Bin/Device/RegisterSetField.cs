@@ -19,6 +19,13 @@ namespace Agilent.CommonBaseband.HWControl
 		}
 
 		/// <summary>
+		/// A field that is the whole register at <paramref name="index"/>.
+		/// </summary>
+		public RegisterSetField (RegisterSet regSet, int index) : this(regSet, index, 0, -1)
+		{
+		}
+
+		/// <summary>
 		/// The segment field value is packed into LSB format.
 		/// </summary>
 		public int Value
