@@ -161,7 +161,8 @@ namespace Agilent.CommonBaseband.HWControl
 			weight[0] = m_centerWeight;
 			for(int i = 1; i < spec.Length; i++) weight[i] = (spec[i] == 0) ? m_stopWeight : 1;
 
-			double[] temp, freqResult;
+			double[] temp;
+			Complex[] freqResult;
 
 			if(m_synthesisMode == FilterSymmetric.SynthesisModes.EqualRipple)
 			{

@@ -1,0 +1,147 @@
+using System;
+using Agilent.CommonBaseband.DspLib;
+using Agilent.CommonBaseband.HWControl;
+using Xunit;
+
+namespace HWControl.Tests
+{
+    public class DspTests
+    {
+        static double[] Magnitudes(FilterBase filter, int freqResolution)
+        {
+            Complex[] resp = new Complex[freqResolution / 2 + 1];
+            filter.GetResponseA(ref resp, freqResolution);
+            return Array.ConvertAll(resp, c => c.Mag());
+        }
+
+        [Fact]
+        public void FilterSymmetricByEqualRippleMeetsItsSpec()
+        {
+            FilterSymmetric filter = new FilterSymmetric(41, 512);
+            int half = filter.FreqResolution / 2;
+            double[] spec = new double[half + 1], weight = new double[half + 1];
+            for (int k = 0; k <= half; k++)
+            {
+                spec[k] = k <= 0.2 * half ? 1 : 0;
+                weight[k] = k <= 0.2 * half || k >= 0.3 * half ? 1 : 0;
+            }
+            filter.SetFreqSpec(spec);
+            filter.SetWeight(weight);
+            filter.SynthesisMode = FilterSymmetric.SynthesisModes.EqualRipple;
+
+            double[] mag = Magnitudes(filter, filter.FreqResolution);
+            double worst = 0;
+            for (int k = 0; k <= half; k++)
+                worst = Math.Max(worst, weight[k] * Math.Abs(mag[k] - spec[k]));
+            Assert.InRange(filter.PeakError, 1e-4, 0.02);
+            Assert.Equal(filter.PeakError, worst, 6);
+        }
+
+        [Theory]
+        [InlineData(FilterSymmetric.SynthesisModes.IFFT)]
+        [InlineData(FilterSymmetric.SynthesisModes.EqualRipple)]
+        public void FilterStandardMeetsItsRaisedCosineShape(FilterSymmetric.SynthesisModes mode)
+        {
+            FilterStandard filter = new FilterStandard(63);
+            filter.Shape = FilterStandard.FilterShapes.RaisedCosine;
+            filter.Bw = 0.25;
+            filter.Alpha = 0.5;
+            filter.SynthesisMode = mode;
+            double[] mag = Magnitudes(filter, 1024);
+            for (int k = 0; k <= 512; k++)
+            {
+                double arg = (k / (0.25 * 512) - 1) / 0.5;
+                double shape = arg < -1 ? 1 : arg > 1 ? 0 : 0.5 * (1 - Math.Sin(0.5 * Math.PI * arg));
+                Assert.True(Math.Abs(mag[k] - shape) < 0.01, "bin " + k + ": " + mag[k] + " against " + shape);
+            }
+        }
+
+        [Fact]
+        public void FilterWithAStandardShapeGivesFeldsparCoefficientsOfThatShape()
+        {
+            Filter filter = new Filter();
+            filter.Shape = Filter.FilterShapes.Gaussian;
+            filter.TapCount = 64;
+            filter.Bandwidth = 0.5;
+            filter.Delay = 32;
+            filter.GenerateCoefficients();
+            // The coefficients are the response of the delayed taps, in 2^20 units, at bins 0..TapCount.
+            double step = 1.0 / (0.5 * 64);
+            for (int k = 0; k <= 64; k += 4)
+            {
+                double x = k * step;
+                double shape = Math.Exp(-(x * x * Math.Log(Math.Sqrt(2.0))));
+                double mag = Math.Sqrt((double)filter.m_A[2 * k] * filter.m_A[2 * k] + (double)filter.m_A[2 * k + 1] * filter.m_A[2 * k + 1]) / 1048576.0;
+                Assert.True(Math.Abs(mag - shape) < 0.01, "bin " + k + ": " + mag + " against " + shape);
+            }
+        }
+
+        [Fact]
+        public void PolynomialRootsEvaluateToZero()
+        {
+            Poly p = new Poly(3);
+            p.Coef = new double[] { -6, 11, -6, 1 };       // (x-1)(x-2)(x-3)
+            Complex[] zeros = p.Factor();
+            Assert.Equal(1.0, zeros[0].re);
+            for (int i = 1; i < zeros.Length; i++)
+                Assert.True(p.Eval(zeros[i]).Mag() < 1e-9);
+            Assert.Equal(3, p.Roots().Length - 1);
+
+            PolyC c = new PolyC(2);
+            c.Coef = new Complex[] { new Complex(1, 1), new Complex(0, -2), 1 };
+            Complex[] roots = c.Roots();
+            for (int i = 1; i < roots.Length; i++)
+                Assert.True(c.Eval(roots[i]).Mag() < 1e-9);
+        }
+
+        [Fact]
+        public void ResamplerOutputIsTheResampledSine()
+        {
+            const double w = 2 * Math.PI * 0.05;
+            double[] x = new double[400];
+            for (int i = 0; i < x.Length; i++)
+                x[i] = Math.Sin(w * i);
+            double[] y = new double[1400];
+            int ix = 0, iy = 0;
+            double t = 0;
+            new Resampler().Resample(x, y, ref ix, ref iy, ref t, 0.25, true);
+
+            // Past the filter's start-up the output is a sine of a quarter of the frequency per sample.
+            double ss = 0, sc = 0, cc = 0, ys = 0, yc = 0;
+            for (int n = 200; n < iy; n++)
+            {
+                double s = Math.Sin(w * 0.25 * n), c = Math.Cos(w * 0.25 * n);
+                ss += s * s; sc += s * c; cc += c * c; ys += y[n] * s; yc += y[n] * c;
+            }
+            double det = ss * cc - sc * sc, a = (ys * cc - yc * sc) / det, b = (yc * ss - ys * sc) / det;
+            Assert.Equal(1.0, Math.Sqrt(a * a + b * b), 2);
+            for (int n = 200; n < iy; n++)
+                Assert.True(Math.Abs(y[n] - a * Math.Sin(w * 0.25 * n) - b * Math.Cos(w * 0.25 * n)) < 1e-3);
+        }
+
+        [Fact]
+        public void FftWindowsHaveTheirKnownShape()
+        {
+            HannWindow hann = new HannWindow();
+            hann.CurrentLength = 256;
+            int[] taps = hann.Taps;
+            Assert.Equal(256, taps.Length);
+            Assert.Equal(0, taps[0]);
+            Assert.Equal(FFTWindowBase.TapPeak / 2, taps[64], 0.01 * FFTWindowBase.TapPeak);
+            // Hann: 3 dB bandwidth 1.44 bins, coherent gain 1/2 (6.02 dB).
+            Assert.Equal(256 / 1.44, hann.RBWRatio, 1.0);
+            Assert.Equal(-20 * Math.Log10(255 / 512.0) * 100000, hann.ScaleFactor, 100.0);
+            Assert.Equal(3, hann.WindowShiftFactor);
+
+            RectangularWindow rect = new RectangularWindow();
+            Assert.Equal(1024 / 0.886, rect.RBWRatio, 2.0);
+            Assert.Equal(0, rect.ScaleFactor);
+            Assert.Throws<ArgumentOutOfRangeException>(() => rect.CurrentLength = 100);
+
+            RTSA rtsa = new RTSA();
+            rtsa.SetupWindow(RTSA.WindowType.Hann, 64, 1e6, 10e3);
+            Assert.Equal(256, rtsa.WindowLength);       // doubled until the RBW is under 10 kHz
+            Assert.True(1e6 / rtsa.WindowRbwRatio <= 10e3);
+        }
+    }
+}
