@@ -4,6 +4,9 @@ namespace Agilent.CommonBaseband.HWControl
     using Agilent.CommonBaseband.HWControl;
     using Agilent.CommonBaseband.DspLib;
 
+    /// <summary>Values of the FMode registers' Function field: a filter loads and runs its coefficients only as Filter.</summary>
+    public enum FilterFunctions { Bypass = 0, Filter = 1 }
+
     public class Feldspar
     {
         #region Fields
@@ -138,6 +141,36 @@ namespace Agilent.CommonBaseband.HWControl
             Filter1 = 0,
             Filter2 = 1
         }
+
+
+        /// <summary>
+        /// Commands written through <see cref="Trigger(IPort, int)"/>, beside the <see cref="TriggerBits"/>.
+        /// </summary>
+        public static class TriggerRegister
+        {
+            public const int CaptureState = (int)TriggerBits.StartStateOutput;
+            public const int ResetFilter = 0x100;
+            public const int ResetDecimator = 0x8000;
+            public const int ResetResampleTime = 0x10000;
+        }
+
+        /// <summary>Addresses of the state words pushed to the capture tags after a CaptureState trigger.</summary>
+        public enum StateCaptureIndex
+        {
+            StatusFlags, Phase0, Phase1, Complex0, Complex1, OneTwoThreeFirCount, CtlrCntrPltMascDone
+        }
+
+        /// <summary>Where the RTSA histogram's frequency index starts, in the measurement block's HistPosI field.</summary>
+        public enum HistogramIndexStart { Start = 0 }
+        /// <summary>Where the RTSA histogram's amplitude starts, in the HistPosQ field.</summary>
+        public enum HistogramAmplitudeStart { Start = 0 }
+        /// <summary>The histogram index step, in the HistInc field.</summary>
+        public enum HistogramIndexStep { Step = 1 }
+
+        /// <summary>Values of the Mode register's Mult2Select field.</summary>
+        public enum Copy2Modes { Bypass = 0, Scale = 1 }
+        /// <summary>Values of the Mode register's ScaleMode field.</summary>
+        public enum ScaleModes { None = 0, Scale = 1 }
 
 
         #region FPGA register sets

@@ -495,7 +495,7 @@ namespace Agilent.CommonBaseband.HWControl
               int tapCount2 = (1 << (taps2 + 1));
               muxStall |= taps2 > m_Feldspar.FilterMode2.TapCount;
               m_Feldspar.FilterMode2.TapCount = taps2;
-              int length = 2 * ((chanFilter.Mode == Filter.FilterModes.Standard || chanFilter.Mode == Filter.FilterModes.DualReal) ? tapCount2 + 1 : tapCount2 * 2);
+              int length = 2 * ((chanFilter.Mode == Filter.FilterModes.Real || chanFilter.Mode == Filter.FilterModes.DualReal) ? tapCount2 + 1 : tapCount2 * 2);
               int[] array = new int[length];
               int[] array2 = new int[length];
               Array.Copy(chanFilter.m_A, array, length);
@@ -638,7 +638,7 @@ namespace Agilent.CommonBaseband.HWControl
             chan.m_AppliedDataType = chan.m_DataType;
             int dataBytesPerPoint = 2;
             chan.m_DataLen = chan.m_AppliedCaptureSize * dataBytesPerPoint;
-            enabled[i] = chan.InputDataSelect != ReceiverChannel.DataSelection.Terminated;
+            enabled[i] = chan.InputDataSelect != ReceiverChannel.DataSelection.Off;
           }
           SetMux(setup, enabled, out useFastCap, usingCap, out numDramCaptureChannels);
 
@@ -1015,7 +1015,7 @@ namespace Agilent.CommonBaseband.HWControl
                 {
                   if (i == 0 && setup.RTSA.ActiveMeasurements != 0 && (setup.RTSA.ActiveMeasurements & RTSA.MeasurementType.IQPairs) == 0)
                   {           // if histogram capture only, clear on read and use 64 K FIFO mode
-                    cap.Mode = (int)RxFpga.CaptureRegisters.CaptureModes.Fifo1024;
+                    cap.Mode = (int)RxFpga.CaptureBaseRegisters.CaptureModes.Fifo1024;
                     cap.ReadClr = 1;
                     cap.OrMask = 0;
                   }
@@ -1023,11 +1023,11 @@ namespace Agilent.CommonBaseband.HWControl
                   {
                     if (setup.SegmentedCapture.Enabled)
                     {
-                      cap.Mode = (int)RxFpga.CaptureRegisters.CaptureModes.SystemRAM;
+                      cap.Mode = (int)RxFpga.CaptureBaseRegisters.CaptureModes.SystemRAM;
                     }
                     else
                     {
-                      cap.Mode = chan.m_FifoMode ? (int)RxFpga.CaptureRegisters.CaptureModes.SystemRAM : (int)RxFpga.CaptureRegisters.CaptureModes.Dram16M;
+                      cap.Mode = chan.m_FifoMode ? (int)RxFpga.CaptureBaseRegisters.CaptureModes.SystemRAM : (int)RxFpga.CaptureBaseRegisters.CaptureModes.Dram16M;
                     }
                     cap.ReadClr = 0;
                     cap.OrMask = meas.Accumulate;
@@ -1036,7 +1036,7 @@ namespace Agilent.CommonBaseband.HWControl
                 }
                 else
                 {
-                  cap.Mode = sequential ? (int)RxFpga.CaptureRegisters.CaptureModes.Fifo1024 : (int)RxFpga.CaptureRegisters.CaptureModes.Fifo;
+                  cap.Mode = sequential ? (int)RxFpga.CaptureBaseRegisters.CaptureModes.Fifo1024 : (int)RxFpga.CaptureBaseRegisters.CaptureModes.Fifo;
                   cap.ReadClr = 1;
                   cap.OrMask = 0;
                   if (setup.RTSA.CompressOverflowHistogram && ((setup.RTSA.ActiveMeasurements & RTSA.MeasurementType.Persistence) != 0))
@@ -1465,7 +1465,7 @@ namespace Agilent.CommonBaseband.HWControl
         m_RxFpga.FFTWindowData.Taps = setup.RTSA.WindowTaps;
         m_RxFpga.FFTTriggerSliceCount.NumPostTriggerSlices = setup.RTSA.PostTriggerSlices;
         m_RxFpga.FFTTriggerSliceCount.NumPreTriggerSlices = 0;
-        if (setup.Channels[0].TriggerFMTCondition == ReceiverChannel.TriggerConditionsForFMT.None)
+        if (setup.Channels[0].TriggerFMTCondition == ReceiverChannel.TriggerConditionsForFMT.Off)
         {
           if ((setup.RTSA.TriggerDelaySlices != 0) && (setup.RTSA.AutoSwapping))
           {
@@ -1642,7 +1642,7 @@ namespace Agilent.CommonBaseband.HWControl
 
     private void ApplyFMTSettings(ReceiverSettings setup, ReceiverChannel chan)
     {
-      if (chan.TriggerFMTCondition != ReceiverChannel.TriggerConditionsForFMT.None)
+      if (chan.TriggerFMTCondition != ReceiverChannel.TriggerConditionsForFMT.Off)
       {
         m_RxFpga.FMTMaskData.DisplayedFrequencyBins = chan.DisplayedFrequencyBins;
         m_RxFpga.FMTControl.Enabled = false;
@@ -1875,7 +1875,7 @@ namespace Agilent.CommonBaseband.HWControl
       }
       else
       {
-        mcWr.Mode = sequential ? (int)RxFpga.CaptureRegisters.CaptureModes.Fifo1024 : (int)RxFpga.CaptureRegisters.CaptureModes.Fifo;
+        mcWr.Mode = sequential ? (int)RxFpga.CaptureBaseRegisters.CaptureModes.Fifo1024 : (int)RxFpga.CaptureBaseRegisters.CaptureModes.Fifo;
         mcRd.ClearOnRead = 1;
         mcWr.OrMask = 0;
       }
@@ -2356,7 +2356,7 @@ namespace Agilent.CommonBaseband.HWControl
         m_CurrentTriggerScaling = scale;
         if (chan.TriggerSource == ReceiverChannel.TriggerSources.Magnitude || chan.TriggerSource == ReceiverChannel.TriggerSources.PvT || chan.GenerateMagnitudeMark)
         {
-          if (chan.m_TrigSlope == ReceiverChannel.TriggerSlopes.Positive)
+          if (chan.m_TrigSlope == TriggerSlopes.Positive)
           {
             mag.High = (int)DoubleToUInt(chan.m_TrigLevel * scale, 1 << 23, (1u << 24) - 1);
             mag.Low = 1 + (int)DoubleToUInt((chan.m_TrigLevel - chan.m_TrigHysteresis) * scale, 1 << 23, (1u << 24) - 2);
@@ -2591,7 +2591,7 @@ namespace Agilent.CommonBaseband.HWControl
     private static int CalcTrigThreshold(ReceiverChannel chan)
     {
       // add/sub 1 to fencepost edges so that register is in range [0,0x10000) as per register spec
-      int hysteresisSign = chan.m_TrigSlope == ReceiverChannel.TriggerSlopes.Positive ? -1 : 0;
+      int hysteresisSign = chan.m_TrigSlope == TriggerSlopes.Positive ? -1 : 0;
       int bottom = (int)(Math.Ceiling(32768.0 * (chan.m_TrigLevel + hysteresisSign * chan.m_TrigHysteresis))) + 1;
       int top = (int)(Math.Floor(32768.0 * (chan.m_TrigLevel + (hysteresisSign + 1) * chan.m_TrigHysteresis))) - 1;
       return bottom & 0x0000ffff | top << 16;
@@ -4072,7 +4072,7 @@ namespace Agilent.CommonBaseband.HWControl
       cap.RTSAHistogramPacking = 0;
       cap.Offset = chan.m_captureOffset + offset / lenBytes;
       cap.Len = length / lenBytes - 1;
-      cap.Mode = (int)RxFpga.CaptureRegisters.CaptureModes.Fifo1024;
+      cap.Mode = (int)RxFpga.CaptureBaseRegisters.CaptureModes.Fifo1024;
       cap.ReadClr = 1;
 
       m_RxFpga.Mux.Enable = MuxConnections.FromCap0_ToProc1;
@@ -4251,8 +4251,8 @@ namespace Agilent.CommonBaseband.HWControl
     public void GetTriggerAdjustments(int channelIndex, CaptureMemorySegment segment, CaptureSettings settings, out double trigOffset0, out double trigOffset1)
     {
       TagTriggerState tagState = new TagTriggerState(ReadTagData(channelIndex, segment));
-      bool channel0inUse = settings.Channel[0].InputDataSelect != ReceiverChannel.DataSelection.Terminated;   //handle cases in which receiver settings may differ
-      bool channel1inUse = settings.Channel[1].InputDataSelect != ReceiverChannel.DataSelection.Terminated;
+      bool channel0inUse = settings.Channel[0].InputDataSelect != ReceiverChannel.DataSelection.Off;   //handle cases in which receiver settings may differ
+      bool channel1inUse = settings.Channel[1].InputDataSelect != ReceiverChannel.DataSelection.Off;
 
       bool usingSandboxTrigger = UsingSandboxTrigger(settings);
       bool usingSandboxTriggerRxSet = usingSandboxTrigger && channel0inUse && channel1inUse;
@@ -4392,8 +4392,8 @@ namespace Agilent.CommonBaseband.HWControl
     {
       TriggerAdjustment adj = new TriggerAdjustment();
       ReceiverChannel[] chan = m_appliedSettings.Channels;
-      bool channel0inUse = chan[0].InputDataSelect != ReceiverChannel.DataSelection.Terminated;     // handle the case where one channel may be disabled and the setup may differ from the reveiver settings
-      bool channel1inUse = chan[1].InputDataSelect != ReceiverChannel.DataSelection.Terminated;
+      bool channel0inUse = chan[0].InputDataSelect != ReceiverChannel.DataSelection.Off;     // handle the case where one channel may be disabled and the setup may differ from the reveiver settings
+      bool channel1inUse = chan[1].InputDataSelect != ReceiverChannel.DataSelection.Off;
 
       bool usingSandboxTrigger = UsingSandboxTrigger(m_appliedSettings);
       bool usingSandboxTriggerRxSet = usingSandboxTrigger && channel0inUse && channel1inUse;

@@ -250,7 +250,7 @@ namespace Agilent.CommonBaseband.HWControl
 
 		private TxMuxConnections SetMuxForFlashAccess()
 		{
-			TxFpga.MuxRegisterSet muxReg = this.m_txFpga.Mux;
+			TxFpga.MuxRegisters muxReg = this.m_txFpga.Mux;
 			muxReg.Read(null);
 			TxMuxConnections muxFlash = muxReg.Enable;
 			muxReg.Enable &= ~(
@@ -269,7 +269,7 @@ namespace Agilent.CommonBaseband.HWControl
 
 		private void RestoreMux(TxMuxConnections mux)
 		{
-			TxFpga.MuxRegisterSet muxReg = this.m_txFpga.Mux;
+			TxFpga.MuxRegisters muxReg = this.m_txFpga.Mux;
 			muxReg.Enable = mux;
 			muxReg.Apply(false);
 		}

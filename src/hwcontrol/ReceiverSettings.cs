@@ -450,7 +450,7 @@ namespace Agilent.CommonBaseband.HWControl
                             return false;
                         }
                     }
-                    if ((chan.Accumulation.Mode != AccumulationModes.Off) && (this.m_RTSA.ActiveMeasurements != RTSAMeasurementTypes.OFF))
+                    if ((chan.Accumulation.Mode != AccumulationModes.Off) && (this.m_RTSA.ActiveMeasurements != RTSA.MeasurementType.None))
                     {
                         errorMessage = "Can not use accumulation when RTSA enabled";
                         return false;
@@ -590,12 +590,12 @@ namespace Agilent.CommonBaseband.HWControl
             if (m_Channels[0].InputDataSelect != ReceiverChannel.DataSelection.Off)
             {
                 if (filtL.Shape == Filter.FilterShapes.Shared) codeFromChanFiltL++; else
-                    if (filtL.Shape != Filter.FilterShapes.Off) codeFromChanFiltL += 3;
+                    if (filtL.Shape != Filter.FilterShapes.None) codeFromChanFiltL += 3;
             }
             if (m_Channels[1].InputDataSelect != ReceiverChannel.DataSelection.Off)
             {
                 if (filtR.Shape == Filter.FilterShapes.Shared) codeFromChanFiltL++; else
-                    if (filtR.Shape != Filter.FilterShapes.Off) codeFromChanFiltL += 5;
+                    if (filtR.Shape != Filter.FilterShapes.None) codeFromChanFiltL += 5;
             }
             if (codeFromChanFiltL < 3) return FilterShareModes.None;
             if (codeFromChanFiltL == 3) return FilterShareModes.ChannelA;

@@ -134,6 +134,27 @@ namespace Agilent.CommonBaseband.HWControl
 
 		public CommandRegister Command;
 
+		/// <summary>
+		/// The commands the Receiver writes to the Command register.
+		/// </summary>
+		public enum CommandValues
+		{
+			DSP_TRIG_GLOBAL			= 0,	// no local arm: the global trigger
+			DSP_FLUSH_CAP0			= CommandRegister.Bits.Cap0_Flush,
+			DSP_FLUSH_CAP1			= CommandRegister.Bits.Cap1_Flush,
+			DSP_FLUSH_FAST_CAP		= CommandRegister.Bits.FastCapFlush,
+			DSP_TRIG_M0_ARM			= CommandRegister.Bits.Meas0_TrigArm,
+			DSP_TRIG_M1_ARM			= CommandRegister.Bits.Meas1_TrigArm,
+			DSP_TRIG_TRIG_ARM		= CommandRegister.Bits.Adc_TrigArm,
+			DSP_TRIG_SWTRIG_ARM		= 0x1000,
+			DSP_BEGIN_CAP0_RCV		= CommandRegister.Bits.Cap0_StartXfer,
+			DSP_BEGIN_CAP1_RCV		= CommandRegister.Bits.Cap1_StartXfer,
+			DSP_BEGIN_MC0_RCV		= CommandRegister.Bits.Cap0_StartXfer,	// the multi-capture reads overlay Cap0/Cap1
+			DSP_BEGIN_MC1_RCV		= CommandRegister.Bits.Cap1_StartXfer,
+			DSP_BEGIN_FAST_CAP_RCV	= 0x80000,
+			DSP_TRIG_HOLDOFF_UNLOCK	= 0x100000,
+		}
+
 		#endregion
 
 		#region ControlRegister
@@ -1454,6 +1475,11 @@ namespace Agilent.CommonBaseband.HWControl
 		#region MeasRegisters
 		public class MeasRegisters : RegisterSet
 		{
+			/// <summary>Values of the TrigEnable field.</summary>
+			public enum TriggerEnableModes { Off = 0, External = 1 }
+			/// <summary>Values of the MagTrigMode field (0 is procedural, 3 auto).</summary>
+			public enum MagTrigModes { Normal = 1, TriggerOnMagnitude = 2 }
+
 			private const int MeasRegistersSize = 10;
 			private const int CtrlOffset					= 0;
 			private const int BlockFillOffset				= 1;
@@ -2061,6 +2087,9 @@ namespace Agilent.CommonBaseband.HWControl
 		#region CaptureBaseRegisters
 		public class CaptureBaseRegisters : RegisterSet
 		{
+			/// <summary>Values of the Mode field.</summary>
+			public enum CaptureModes { Fifo = 0, Fifo1024 = 1, SystemRAM = 2, Dram16M = 3 }
+
 			private const int CapOffsetOffset		= 0;
 			private const int CapLenOffset			= 1;
 			private const int CapCtrlOffset			= 2;
@@ -3089,6 +3118,10 @@ namespace Agilent.CommonBaseband.HWControl
 
 		public class TriggerRegister : RegisterSetField
 		{
+			/// <summary>Bits of the mask's Signal field: what drives the trigger output.</summary>
+			[Flags]
+			public enum TriggerRouting { External = 1, FMT = 2 }
+
 			private const int MaskShift			= 0;
 			private const int MaskMask			= 0xFFFF;
 			private const int StretchShift		= 16;

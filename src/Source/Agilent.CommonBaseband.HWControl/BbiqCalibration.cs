@@ -151,7 +151,7 @@ namespace Agilent.CommonBaseband.HWControl
             Feldspar fb = rcvr.Feldspar;
             RxFpga rx = rcvr.RxFpga;
 
-            settings.Options = useCalFilter ? ReceiverOptions.Default : ReceiverOptions.NoTransform;
+            settings.Options = useCalFilter ? ReceiverOptions.None : ReceiverOptions.BypassInputFilter;
 
             ch.TriggerSource = ReceiverChannel.TriggerSources.StepCal;
             ch.Accumulation.Mode = AccumulationModes.VectorAverage;
@@ -615,7 +615,7 @@ namespace Agilent.CommonBaseband.HWControl
             double scaleMinus = nFilter.Gain / 2.0;
             double[] cMinus = nFilter.Coef;
 
-            if (inputConfig == InputConfig.SE || cMinus == null)
+            if (inputConfig == InputConfig.SingleEnded || cMinus == null)
             {
                 if (cPlus == null)
                 {

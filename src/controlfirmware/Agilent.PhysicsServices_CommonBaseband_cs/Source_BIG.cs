@@ -38,7 +38,7 @@ namespace Agilent.CommonBaseband.HWControl
 
         private SyncModes m_SyncMode = SyncModes.Master;
 
-        private SyncScopes m_SyncScope = SyncScopes.All;
+        private SyncScopes m_SyncScope = SyncScopes.Global;
 
         private SourceTrigger m_Trigger = null;
 

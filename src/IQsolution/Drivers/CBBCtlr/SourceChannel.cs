@@ -149,7 +149,7 @@ namespace Agilent.CommonBaseband.HWControl
                 if (value != m_Input)
                 {
                     m_Input = value;
-                    m_NeedApply |= (Source.ApplyMasks.ApplyFeldsparRegisters | Source.ApplyMasks.ApplyBasebandStaticMuxRegisters);
+                    m_NeedApply |= (Source.ApplyMasks.ApplyFeldsparRegisters | Source.ApplyMasks.ApplyFpgaRegisters);
                 }
             }
         }
@@ -217,7 +217,7 @@ namespace Agilent.CommonBaseband.HWControl
                 if (value != m_Output)
                 {
                     m_Output = value;
-                    m_NeedApply |= (Source.ApplyMasks.ApplyFeldsparRegisters | Source.ApplyMasks.ApplyBasebandStaticMuxRegisters);
+                    m_NeedApply |= (Source.ApplyMasks.ApplyFeldsparRegisters | Source.ApplyMasks.ApplyFpgaRegisters);
                 }
             }
         }

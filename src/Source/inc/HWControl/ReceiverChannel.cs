@@ -1056,7 +1056,7 @@ public class ReceiverChannel : ICloneable
         {
             get
             {
-                if (Accumulation.Mode == AccumulationModes.Data)
+                if (Accumulation.Mode == AccumulationModes.Off)
                 {
                     return m_DataSampleSize == DataSizes.Size32Bits ? 2 : 1;
                 }

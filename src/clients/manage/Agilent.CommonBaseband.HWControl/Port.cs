@@ -153,6 +153,15 @@ namespace Agilent.CommonBaseband.HWControl
         /// <summary>The device-relative byte address of the AF2/ACLR RX output FIFO 1 (signaling the transition to step N+1) in the RX target device.</summary>
         public const uint RX_OUTFIFO1 = 2;
 
+        /// <summary>Base indexes of the RX FIFOs: channel data (DataIq0 + channel) and the RTSA histogram memories.</summary>
+        public enum Target : uint
+        {
+            DataIq0 = 2,
+            DataIq1 = DataIq0 + 1,
+            Hist2 = 2,
+            Hist3 = 3
+        }
+
         protected const uint IntMaskAddr = 20;
         protected const uint EventClearAddr = 24;
 
@@ -181,7 +190,7 @@ namespace Agilent.CommonBaseband.HWControl
         /// <param name="baseIndex">Register base index, or 0 for the RX and TX register bases.</param>
         /// <param name="byteAddress">Byte address of the register.</param>
         /// <returns>A compressed target ID.</returns>
-        public static uint BuildTarget(uint device, uint baseIndex, uint byteAddress)
+        public static uint BuildTarget(uint device, uint baseIndex, uint byteAddress = 0)
         {
             return (uint)((device << 28) | (baseIndex << 24) | byteAddress);
         }
@@ -219,7 +228,7 @@ namespace Agilent.CommonBaseband.HWControl
         /// <param name="baseIndex">Register base index, or 0 for the RX and TX register bases.</param>
         /// <param name="wordAddress">Word-aligned address of the register.</param>
         /// <returns>A compressed target ID.</returns>
-        public static uint COMMAND3(uint device, uint baseIndex, uint wordAddress)
+        public static uint COMMAND3(uint device, uint baseIndex, uint wordAddress = 0)
         {
             return (uint)((device << 28) | (baseIndex << 24) | (wordAddress << 2));
         }

@@ -7,6 +7,7 @@ namespace Agilent.CommonBaseband.HWControl
             IQ = 0,
             QI = 1,
             IOnly = 2,
-            QOnly = 3
+            QOnly = 3,
+            B = 4
     }
 }

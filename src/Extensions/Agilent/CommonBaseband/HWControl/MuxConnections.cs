@@ -44,6 +44,9 @@ namespace Agilent.CommonBaseband.HWControl
         FromEMIout_ToMeas1 = 0x200000000,
         FromFeldA_ToEMIin = 0x400000000,
         FromFeldB_ToEMIin = 0x800000000,
-        FromSgCapTag_ToProc2 = 0x100000000
+        FromSgCapTag_ToProc2 = 0x100000000,
+        FromMeas0_ToCap0_Histo = 0x1000000000,
+        FromMeas0_ToFastCap_Histo = 0x2000000000,
+        FromMeas1_ToCap1_Histo = 0x4000000000
     }
 }

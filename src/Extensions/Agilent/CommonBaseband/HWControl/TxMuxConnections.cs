@@ -25,6 +25,11 @@ namespace Agilent.CommonBaseband.HWControl
         FromDsp_ToProc = 0x00008000,
         FromProc2_ToFlash = 0x00010000,
         FromFlash_ToProc = 0x00020000,
-        FromSpd_ToProc = 0x00040000
+        FromSpd_ToProc = 0x00040000,
+        FromProc1_ToDacAdd = 0x00080000,
+        FromProc1_ToAdcSelf = 0x00100000,
+        FromFlash_ToDacAdd = 0x00200000,
+        FromDac_ToProc = 0x00400000,
+        FromAdcSelf_ToProc = 0x00800000
     }
 }
