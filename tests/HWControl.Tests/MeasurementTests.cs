@@ -110,5 +110,49 @@ namespace HWControl.Tests
                 Assert.False(receiver.GetEMCBarReadings(1, meter, 9e3));
             }
         }
+    
+        [Fact]
+        public void HistogramAccumulationApdAndSegmentedCaptureUseTheirRegisters()
+        {
+            Board board = Board.Get("MeasurementTests.histogram");
+            using (PortLocal port = new PortLocal())
+            {
+                port.Connect("MeasurementTests.histogram");
+                board[0x40C] = 0x99;        // Wbdif version with segmented capture
+                Receiver receiver = Receiver.CreateReceiver(port, HardwareType.Wbdif);
+                ReceiverChannel channel = receiver.Channels[0];
+                Accumulation acc = channel.Accumulation;
+                acc.Mode = AccumulationModes.Histogram;
+                acc.HistogramISize = 6;
+                acc.HistogramQSize = 4;
+                acc.HistogramCounterSize = 5;
+                receiver.APD.ApdRunning = true;
+                receiver.APD.IShift = 3;
+                receiver.Apply();
+                // Meas0 (0x040): Ctrl's IShift (bits 22-26) is 16 + the APD shift; Hist (+0x14) holds the sizes and positions.
+                Assert.Equal(19, (board[0x040] >> 22) & 31);
+                int hist = board[0x054];
+                Assert.Equal(new[] { 5, 4, 6, 11, 5 }, new[] { hist & 31, (hist >> 5) & 31, (hist >> 10) & 31, (hist >> 15) & 31, (hist >> 20) & 31 });
+                Assert.Equal(1u << (5 + 6 + 4), receiver.GetMinimumSegmentSize(0));
+
+                receiver.StartHistogramDataFlush(0, 1024);
+                Assert.Equal((int)RxFpga.CommandValues.DSP_BEGIN_CAP0_RCV, board[0x000]);
+                Assert.Equal((int)MuxConnections.FromCap0_ToProc1, board[0x008]);
+                Assert.Equal(1023, board[0x09C]);                   // Cap0 length - 1
+                Assert.Equal(1, (board[0x0A0] >> 4) & 3);           // Cap0 mode: Fifo1024
+
+                Assert.True(receiver.SegmentedCapture.Available);
+                CaptureMemorySegment segment = receiver.MemoryManager.Allocate(4096, CaptureMemoryType.Dram);
+                int[] tags = new int[16];
+                tags[0] = 0x1000;
+                tags[2] = 0x55;
+                tags[3] = 2;
+                board.QueueFifo((int)Port.Target.DataIq0, tags);
+                TagTriggerState state = receiver.GetCaptureTagData(0, segment);
+                Assert.Equal(0x1000u, state.StartAddress);
+                Assert.Equal(0x200000055UL, state.TrigTime);
+                Assert.Equal((int)RxFpga.CommandValues.DSP_BEGIN_MC0_RCV, board[0x000]);
+            }
+        }
     }
 }
