@@ -77,6 +77,19 @@ namespace HWControl.Tests
         }
 
         [Fact]
+        public void FilterChirpWithoutSlewIsAGaussianOfItsResolutionBandwidth()
+        {
+            FilterChirp chirp = new FilterChirp(101);
+            chirp.Kf = 0;
+            Complex[] resp = new Complex[4096];
+            chirp.GetResponseA(ref resp, 4096);
+            Assert.Equal(1.0, resp[0].Mag(), 6);        // Scale 1: 0 dB
+            // Half power at half the resolution bandwidth, Wb / tapCount: bin 45.6 of 4096.
+            double half = chirp.Wb / (2 * 101) * 4096;
+            Assert.True(resp[(int)half].Mag() > Math.Sqrt(0.5) && resp[(int)half + 1].Mag() < Math.Sqrt(0.5), half.ToString());
+        }
+
+        [Fact]
         public void PolynomialRootsEvaluateToZero()
         {
             Poly p = new Poly(3);
