@@ -273,9 +273,11 @@ namespace Agilent.CommonBaseband.HWControl
           m_savePort = m_pPort;
           m_TraceEnabled = true;
           m_pPort = Trace.EnableTracing(m_pPort);
+          if (ActivePort == m_savePort) ActivePort = m_pPort;
         }
         else if (m_TraceEnabled && !value)
         {
+          if (ActivePort == m_pPort) ActivePort = m_savePort;
           m_pPort = m_savePort;
           m_TraceEnabled = false;
           Trace.DisableTracing();

@@ -94,6 +94,14 @@ namespace HWControl.Tests
                 Receiver receiver = Receiver.CreateReceiver(port, HardwareType.Bbiq);
                 receiver.Trace.Filename = Path.Combine(Path.GetTempPath(), "HWControlTests-" + Guid.NewGuid() + ".txt");
                 receiver.TraceEnabled = true;
+                Assert.Same(receiver.IOPort, receiver.ActivePort);
+                receiver.Apply();
+                using (ManualResetEvent got = new ManualResetEvent(false))
+                {
+                    receiver.EventSubscribe((r, e) => got.Set(), ReceiverEvents.Chan0Done, true);
+                    board.RaiseInterrupt((int)ReceiverEvents.Chan0Done);
+                    Assert.True(got.WaitOne(5000));
+                }
                 receiver.IOPort.WriteRegister(Port.BuildTarget(Port.RX, 0, 0x300), 0xBEEF);
                 board[0x304] = 0x1234;
                 Assert.Equal(0x1234, receiver.IOPort.ReadRegister(Port.BuildTarget(Port.RX, 0, 0x304)));
@@ -101,11 +109,20 @@ namespace HWControl.Tests
                 receiver.GetRawData(0, new ArraySegment<int>(new int[2]), 1000, null);
                 receiver.TraceEnabled = false;
                 Assert.IsNotType<PortTrace>(receiver.IOPort);
+                Assert.Same(port, receiver.ActivePort);
+
+                Source source = new Source(port, HardwareType.Bbiq);
+                source.Trace.Filename = receiver.Trace.Filename + ".source";
+                source.TraceEnabled = true;
+                Assert.IsType<PortTrace>(source.ActivePort);
+                source.TraceEnabled = false;
+                Assert.Same(port, source.ActivePort);
 
                 string log = File.ReadAllText(receiver.Trace.Filename);
                 Assert.Matches(@" W 10000300 +1 +beef", log);
                 Assert.Matches(@" R 10000304 +1 +1234", log);
                 Assert.Matches(@" R 12000000 +2 +55 +66", log);
+                Assert.Matches(@" W 10008010 +1 ", log);     // Apply's Feldspar writes
             }
         }
     }

@@ -214,6 +214,16 @@ namespace Agilent.CommonBaseband.HWControl {
             return events;
         }
 
+        public override void EventSubscribe(PortEventDelegate handler, uint device, int mask, bool clear, object subscriberInfo)
+        {
+            this.m_port.EventSubscribe(handler, device, mask, clear, subscriberInfo);
+        }
+
+        public override void EventUnsubscribe(PortEventDelegate handler, uint device, object subscriberInfo)
+        {
+            this.m_port.EventUnsubscribe(handler, device, subscriberInfo);
+        }
+
         protected override void SetInterruptMask(uint device, int intMask)
         {
             /* do nothing */
