@@ -155,6 +155,8 @@ namespace HWControl.Tests
             rtsa.SetupWindow(RTSA.WindowType.Hann, 64, 1e6, 10e3);
             Assert.Equal(256, rtsa.WindowLength);       // doubled until the RBW is under 10 kHz
             Assert.True(1e6 / rtsa.WindowRbwRatio <= 10e3);
+            rtsa.SetupWindow(RTSA.WindowType.Hann, 256, 40e6, 10e3);
+            Assert.Equal(1024, rtsa.WindowLength);      // no longer length: stops at the longest
         }
     }
 }

@@ -24,12 +24,13 @@ namespace Agilent.CommonBaseband.HWControl
         /// <summary>The window lengths the FFT supports.</summary>
         public int[] Lengths { get { return s_Lengths; } }
 
-        /// <summary>The length in use; a length the FFT does not support is refused.</summary>
+        /// <summary>The length in use; a length past the longest stops at the longest, another the FFT does not support is refused.</summary>
         public int CurrentLength
         {
             get { return m_CurrentLength; }
             set
             {
+                value = Math.Min(value, s_Lengths[s_Lengths.Length - 1]);
                 if (Array.IndexOf(s_Lengths, value) < 0)
                     throw new ArgumentOutOfRangeException("value", value, "Not a supported FFT window length.");
                 if (value != m_CurrentLength)
