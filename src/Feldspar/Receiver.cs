@@ -539,7 +539,7 @@ namespace Agilent.CommonBaseband.HWControl
           {
             filt = channels[1].m_CalibrationFilter;
           }
-          if (((m_Options & ReceiverOptions.BypassInputFilter) != 0) || ((filt.Shape == Filter.FilterShapes.None) && (m_feldsparCal == null)))
+          if (((setup.Options & ReceiverOptions.BypassInputFilter) != 0) || ((filt.Shape == Filter.FilterShapes.None) && (m_feldsparCal == null)))
           {
             m_Feldspar.FilterMode1.Function = (int)FilterFunctions.Bypass;
             m_RxFpga.MarkDelay.AIn = 0;

@@ -36,6 +36,7 @@ namespace HWControl.Tests
                 port.Connect("CalibrationTests.bbiq");
                 Receiver receiver = Receiver.CreateReceiver(port, HardwareType.Bbiq);
                 BbiqCalibration.SetUpStepCal(receiver, 1, CalOptions.None);
+                Assert.Equal((int)FilterFunctions.Bypass, (board[0x8010] >> 2) & 3);     // FMode1 (Feldspar + 0x10): the step bypasses the loaded correction
                 board.QueueFifo((int)Port.Target.DataIq0, StepWords());
                 double[] step = BbiqCalibration.MeasureStep(receiver, 1, CalOptions.None, null);
                 Assert.Equal(-0.5, step[2 * 20]);
