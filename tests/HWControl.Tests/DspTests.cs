@@ -90,8 +90,15 @@ namespace HWControl.Tests
         }
 
         [Fact]
-        public void PolynomialRootsEvaluateToZero()
+        public void PolynomialRootsAndTheNyquistResponseMatchTheMathematics()
         {
+            // Nyquist: the four-term sine-series transition, 1 to bin a(1 - alpha), 1/2 at a, 0 from a(1 + alpha).
+            double[] nyquist = Dsp.FilterStdResponse(Dsp.FilterTypes.Nyquist, 10, 0.4, 24);
+            Assert.Equal(1.0, nyquist[6], 9);
+            Assert.Equal(0.9775, nyquist[8], 4);
+            Assert.Equal(0.5, nyquist[10], 9);
+            Assert.Equal(0.0, nyquist[14], 9);
+
             Poly p = new Poly(3);
             p.Coef = new double[] { -6, 11, -6, 1 };       // (x-1)(x-2)(x-3)
             Complex[] zeros = p.Factor();

@@ -21,7 +21,7 @@ namespace Agilent.CommonBaseband.DspLib
         /// <summary>The standard frequency-response shapes of <see cref="FilterStdResponse"/>.</summary>
         public enum FilterTypes
         {
-            /// <summary>Raised cosine: 1 to a(1-alpha), a cosine roll-off through 1/2 at a, 0 from a(1+alpha).</summary>
+            /// <summary>Nyquist: 1 to a(1-alpha), the four-term sine-series transition through 1/2 at a, 0 from a(1+alpha).</summary>
             Nyquist
         }
 
@@ -194,13 +194,20 @@ namespace Agilent.CommonBaseband.DspLib
         /// </summary>
         public static double[] FilterStdResponse(FilterTypes type, double a, double alpha, int n)
         {
+            double[] weights = { 1.0, 1.45875529058, 0.543087184, 0.08816718498, 0.00390252806 };
             double[] resp = new double[n];
             for (int i = 0; i < n; i++)
             {
-                if (i <= a * (1 - alpha))
+                double x = (i / a - 1) / alpha;
+                if (x <= -1)
                     resp[i] = 1.0;
-                else if (i < a * (1 + alpha))
-                    resp[i] = 0.5 * (1 + Math.Cos(Math.PI * (i - a * (1 - alpha)) / (2 * a * alpha)));
+                else if (x < 1)
+                {
+                    double sum = 1 - x;
+                    for (int m = 1; m < 5; m++)
+                        sum -= weights[m] * Math.Sin(Math.PI * m * x) / (Math.PI * m);
+                    resp[i] = sum / 2;
+                }
             }
             return resp;
         }
