@@ -76,15 +76,18 @@ namespace HWControl.Tests
             }
         }
 
-        [Fact]
-        public void FilterChirpWithoutSlewIsAGaussianOfItsResolutionBandwidth()
+        [Theory]
+        [InlineData(FilterChirp.RbwShape.Gaussian)]
+        [InlineData(FilterChirp.RbwShape.FlatTop)]
+        public void FilterChirpWithoutSlewHasItsResolutionBandwidth(FilterChirp.RbwShape shape)
         {
             FilterChirp chirp = new FilterChirp(101);
             chirp.Kf = 0;
+            chirp.Shape = shape;
             Complex[] resp = new Complex[4096];
             chirp.GetResponseA(ref resp, 4096);
             Assert.Equal(1.0, resp[0].Mag(), 6);        // Scale 1: 0 dB
-            // Half power at half the resolution bandwidth, Wb / tapCount: bin 45.6 of 4096.
+            // Half power at half the resolution bandwidth, Wb / tapCount: bin 45.6 of 4096 for the Gaussian.
             double half = chirp.Wb / (2 * 101) * 4096;
             Assert.True(resp[(int)half].Mag() > Math.Sqrt(0.5) && resp[(int)half + 1].Mag() < Math.Sqrt(0.5), half.ToString());
         }

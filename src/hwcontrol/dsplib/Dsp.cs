@@ -151,7 +151,7 @@ namespace Agilent.CommonBaseband.DspLib
         /// <summary>
         /// Fills <paramref name="taps"/>[0..n) with a window of the given shape, <paramref name="width"/> samples wide
         /// and centred at <paramref name="center"/>, zero outside, scaled so that the taps add up to <paramref name="scale"/>.
-        /// Shapes: 2 Hann, 4 Gaussian (3 dB bandwidth 2.2469 / width), 5 flat top.
+        /// Shapes: 2 Hann, 4 Gaussian (3 dB bandwidth 2.2469 / width), 5 flat top (3 dB bandwidth 3.9112 / width).
         /// </summary>
         /// <param name="flags">No flags are defined; callers pass 0.</param>
         public static void Window(double[] taps, int n, int shape, int flags, double scale, double width, double center)
@@ -174,8 +174,10 @@ namespace Agilent.CommonBaseband.DspLib
                             w = Math.Exp(-0.5 * x * x / (sigma * sigma));
                             break;
                         case 5:
-                            w = 0.21557895 + 0.41663158 * c + 0.277263158 * Math.Cos(4 * Math.PI * x)
-                                + 0.083578947 * Math.Cos(6 * Math.PI * x) + 0.006947368 * Math.Cos(8 * Math.PI * x);
+                            double y = x * 3.9111788817913444 / 3.724727078232252;     // narrowed: at full width its 3 dB bandwidth is 3.7247 / width
+                            if (Math.Abs(y) <= 0.5)
+                                w = 0.21557895 + 0.41663158 * Math.Cos(2 * Math.PI * y) + 0.277263158 * Math.Cos(4 * Math.PI * y)
+                                    + 0.083578947 * Math.Cos(6 * Math.PI * y) + 0.006947368 * Math.Cos(8 * Math.PI * y);
                             break;
                         default:
                             throw new ArgumentOutOfRangeException("shape");
