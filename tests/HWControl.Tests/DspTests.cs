@@ -35,6 +35,19 @@ namespace HWControl.Tests
                 worst = Math.Max(worst, weight[k] * Math.Abs(mag[k] - spec[k]));
             Assert.InRange(filter.PeakError, 1e-4, 0.02);
             Assert.Equal(filter.PeakError, worst, 6);
+
+            // FilterTime holds the same taps: copied 2 samples later, as a real filter, and dual real with Q = 2 I.
+            double[] i = new double[41], q = new double[41], h12 = new double[41], none = null;
+            filter.GetTaps(ref i, ref none, ref none, ref none);
+            double[] copied = Magnitudes(new FilterTime(FilterBase.Modes.Real, 43, 2, 1, filter), filter.FreqResolution);
+            double[] real = Magnitudes(new FilterTime(i, 20), filter.FreqResolution);
+            for (int k = 0; k <= half; k++)
+            {
+                Assert.Equal(mag[k], copied[k], 9);
+                Assert.Equal(mag[k], real[k], 9);
+            }
+            new FilterTime(i, Array.ConvertAll(i, t => 2 * t), 20).GetTaps(ref none, ref h12, ref none, ref q);
+            Assert.Equal(2 * i[20], q[20]);
         }
 
         [Theory]

@@ -49,6 +49,10 @@ namespace Agilent.CommonBaseband.HWControl
 			m_mode = mode;
 			m_tapCount = tapCount;
 			m_delay = delayShift + filter.Delay;
+			m_h11 = new double[tapCount];
+			m_h12 = new double[tapCount];
+			m_h21 = new double[tapCount];
+			m_h22 = new double[tapCount];
 
 			//Simply copy the old taps
 			int j = delayShift < 0 ? 0 : delayShift;
@@ -147,7 +151,7 @@ namespace Agilent.CommonBaseband.HWControl
 		/// <param name="delay">Filter delay</param>
 		public FilterTime(double[] Itaps, double[] Qtaps, double delay)
 		{
-			m_mode = Modes.General;
+			m_mode = Modes.DualReal;
 			m_tapCount = Math.Max(Itaps.Length, Qtaps.Length);
 			m_delay = delay;
 			m_h11 = new double[m_tapCount];
@@ -169,7 +173,7 @@ namespace Agilent.CommonBaseband.HWControl
 		/// <param name="delay">Filter delay</param>
 		public FilterTime(double[] taps, double delay)
 		{
-			m_mode = Modes.General;
+			m_mode = Modes.Real;
 			m_tapCount = taps.Length;
 			m_delay = delay;
 			m_h11 = new double[m_tapCount];
