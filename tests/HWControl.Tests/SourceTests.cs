@@ -47,6 +47,10 @@ namespace HWControl.Tests
                 Assert.Equal(SourceEvent.Timer, source.WaitForEvent(SourceEvent.Timer, 1000, null));
                 Assert.Throws<TimeoutException>(() => source.WaitForEvent(SourceEvent.Timer, 50, null));
 
+                source.DataDelayCount = 3000;
+                Assert.True(source.Validate(out message));
+                source.Apply();
+                Assert.Equal(3000, board[0x098] >> 16);     // TxFpga data delay: the count above the marker mask
                 source.DataDelayCount = 5000;
                 Assert.False(source.Validate(out message));
                 Assert.Equal("Value of DataDelayCount property is out of range.", message);

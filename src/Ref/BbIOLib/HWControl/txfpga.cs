@@ -555,7 +555,7 @@ namespace Agilent.CommonBaseband.HWControl {
 
             private const int Offset                = 0;
             private const int MaskShift             = 0;
-            private const int CountShift            = 16;  private const int CountMask = 0x7FF;
+            private const int CountShift            = 16;  private const int CountMask = 0xFFF;
 
             MaskField mMask;
 
