@@ -76,7 +76,8 @@ namespace HWControl.Tests
                 Arb arb = source.Channels[0].Arb;
 
                 // IQ32Bit: two samples a 64-bit word, each 16-bit I then 16-bit Q.
-                MemorySegment dram = new MemorySegment(2, ArbDataFormat.IQ32Bit);
+                MemorySegment gap = new MemorySegment(2, ArbDataFormat.IQ32Bit), dram = new MemorySegment(2, ArbDataFormat.IQ32Bit);
+                arb.DramSegmentList.Add(gap);
                 arb.DramSegmentList.Add(dram);
                 arb.SetMemory(dram, 0, new ArraySegment<Complex>(new[] { new Complex(0.5, -0.25), new Complex(0.25, 0.125) }));
                 Assert.Equal(dram.MemoryAddress, board[0x060]);
@@ -98,6 +99,15 @@ namespace HWControl.Tests
                 Assert.Equal(1, board[0x3C000]);                   // field length - 1
                 Assert.Equal(dram.MemoryAddress, board[0x40000]);  // field start
                 Assert.NotEqual(0, board[0x48000]);                // sequence repeats
+
+                // Packing moves the segment down over the freed one; the next Apply writes the field's new start.
+                int before = dram.MemoryAddress;
+                arb.DramSegmentList.Remove(gap);
+                board.QueueFifo(3, new int[8]);     // the DRAM words the move reads back
+                arb.PackDram();
+                source.Apply();
+                Assert.NotEqual(before, dram.MemoryAddress);
+                Assert.Equal(dram.MemoryAddress, board[0x40000]);
 
                 Assert.Throws<ApplicationException>(() => arb.BlockRamSegmentList.Add(new MemorySegment(1 << 20, ArbDataFormat.IQ64Bit)));
             }

@@ -595,11 +595,13 @@ namespace Agilent.CommonBaseband.HWControl
         public void PackDram()
         {
             m_DramSegmentList.Pack(m_txFpga.MoveDram);
+            NeedApply = true;
         }
 
         public void PackBlockRam()
         {
             m_BlockRamSegmentList.Pack(m_txFpga.MoveBlockRam);
+            NeedApply = true;
         }
         
         void ConvertData(object src, int srcOffset, int size, int[] dest, int offset, ArbDataFormat format, bool raw)
