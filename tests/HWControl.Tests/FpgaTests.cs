@@ -61,6 +61,10 @@ namespace HWControl.Tests
                 tx.IQDac.Apply(false);
                 Assert.Equal(unchecked((int)0x80014000), board[0x100]);
                 Assert.Equal(0x60 | (4 * 4 + 3), board[0x24000]);
+                // Read: the version comes from the slot its request (byte 0x9F) went to; the stand-in's bus echoes requests.
+                using (new System.Threading.Timer(_ => board.RaiseInterrupt(0x20000, Port.TX), null, 10, 10))     // the bus's CrfsDone
+                    tx.IQDac.Read(null);
+                Assert.Equal(0x9F << 8, tx.IQDac.Version);
             }
         }
 

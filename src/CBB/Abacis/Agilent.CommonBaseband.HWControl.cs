@@ -486,7 +486,7 @@ namespace Agilent.CommonBaseband.HWControl
 
 				// write Xintf0Wdata0
 				bridge = ByteAccessBridge;
-				m_serialBus.BeginRead(bridge, /* version register */ (0x9F)<<8, v0+2);
+				m_serialBus.BeginRead(bridge, /* version register */ (0x9F)<<8, v0+1);
 
 				m_serialBus.EndRead(offset2, readCount, readData);
 			}
