@@ -196,22 +196,8 @@ namespace Agilent.CommonBaseband.DspLib
         /// </summary>
         public static double[] FilterStdResponse(FilterTypes type, double a, double alpha, int n)
         {
-            double[] weights = { 1.0, 1.45875529058, 0.543087184, 0.08816718498, 0.00390252806 };
-            double[] resp = new double[n];
-            for (int i = 0; i < n; i++)
-            {
-                double x = (i / a - 1) / alpha;
-                if (x <= -1)
-                    resp[i] = 1.0;
-                else if (x < 1)
-                {
-                    double sum = 1 - x;
-                    for (int m = 1; m < 5; m++)
-                        sum -= weights[m] * Math.Sin(Math.PI * m * x) / (Math.PI * m);
-                    resp[i] = sum / 2;
-                }
-            }
-            return resp;
+            return Agilent.CommonBaseband.HWControl.FilterStandard.FilterStdResponse(
+                Agilent.CommonBaseband.HWControl.FilterStandard.FilterShapes.ShortNyquist, a, alpha, n);
         }
 
         /// <summary>

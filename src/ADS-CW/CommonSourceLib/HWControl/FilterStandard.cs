@@ -237,7 +237,7 @@ namespace Agilent.CommonBaseband.HWControl
 		/// Generates "standard" filter spectra, raised-cosine, root-cosine, 
 		/// short-Nyquist, root-short-Nyquist, or Gaussian.
 		/// </summary>
-		static private double[] FilterStdResponse(FilterShapes shape, double bw, 
+		static internal double[] FilterStdResponse(FilterShapes shape, double bw, 
 			double alpha, int nfreq)
 		{
 			double[] coef = { 1.0,
