@@ -156,6 +156,8 @@ namespace Agilent.CommonBaseband.DspLib
         /// <param name="flags">No flags are defined; callers pass 0.</param>
         public static void Window(double[] taps, int n, int shape, int flags, double scale, double width, double center)
         {
+            if (shape == 5)
+                width *= 3.724727078232252 / 3.9111788817913444;     // the flat top's 3 dB bandwidth is 3.7247 / its full width
             double sum = 0;
             for (int i = 0; i < n; i++)
             {
@@ -174,10 +176,8 @@ namespace Agilent.CommonBaseband.DspLib
                             w = Math.Exp(-0.5 * x * x / (sigma * sigma));
                             break;
                         case 5:
-                            double y = x * 3.9111788817913444 / 3.724727078232252;     // narrowed: at full width its 3 dB bandwidth is 3.7247 / width
-                            if (Math.Abs(y) <= 0.5)
-                                w = 0.21557895 + 0.41663158 * Math.Cos(2 * Math.PI * y) + 0.277263158 * Math.Cos(4 * Math.PI * y)
-                                    + 0.083578947 * Math.Cos(6 * Math.PI * y) + 0.006947368 * Math.Cos(8 * Math.PI * y);
+                            w = 0.21557895 + 0.41663158 * c + 0.277263158 * Math.Cos(4 * Math.PI * x)
+                                + 0.083578947 * Math.Cos(6 * Math.PI * x) + 0.006947368 * Math.Cos(8 * Math.PI * x);
                             break;
                         default:
                             throw new ArgumentOutOfRangeException("shape");
