@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Agilent.CommonBaseband.HWControl;
@@ -117,6 +118,17 @@ namespace HWControl.Tests
                 Assert.IsType<PortTrace>(source.ActivePort);
                 source.TraceEnabled = false;
                 Assert.Same(port, source.ActivePort);
+
+                // switched on by the configuration, the Source's own commands go through the tracing port
+                EventHandler<InitializingTraceSourceEventArgs> verbose = (s, e) =>
+                {
+                    if (e.TraceSource.Name == "MoonstoneSource") e.TraceSource.Switch.Level = SourceLevels.Verbose;
+                };
+                TraceSource.Initializing += verbose;
+                try { source = new Source(port, HardwareType.Bbiq); }
+                finally { TraceSource.Initializing -= verbose; }
+                Assert.IsType<PortTrace>(source.ActivePort);
+                source.TraceEnabled = false;
 
                 string log = File.ReadAllText(receiver.Trace.Filename);
                 Assert.Matches(@" W 10000300 +1 +beef", log);

@@ -84,7 +84,7 @@ namespace Agilent.CommonBaseband.HWControl
 
 
             // Initialize variables
-            ActivePort = pPort;
+            ActivePort = m_pPort;
 
 
             m_NeedApply = ApplyMasks.ApplyAll;
