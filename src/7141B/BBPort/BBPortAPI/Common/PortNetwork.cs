@@ -115,12 +115,12 @@ namespace Agilent.CommonBaseband.HWControl
                 }
                 gotBytes += got;
             } while (gotBytes < 4);
+            data = BitConverter.ToInt32(readBuffer, 0);
         }
         finally
         {
             m_Mutex.ReleaseMutex();
         }
-        data = BitConverter.ToInt32(readBuffer, 0);
         if (m_swapBytes)
         {
             data = IPAddress.HostToNetworkOrder(data);
@@ -156,21 +156,21 @@ namespace Agilent.CommonBaseband.HWControl
                 }
                 gotBytes += got;
             } while (gotBytes < (length << 2));
+            if (m_swapBytes)
+            {
+                for (Int32 i = 0; i < length; ++i)
+                {
+                    data[i + offset] = IPAddress.HostToNetworkOrder(BitConverter.ToInt32(readBuffer, i * 4));
+                }
+            }
+            else
+            {
+                Buffer.BlockCopy(readBuffer, 0, data, offset << 2, length << 2);
+            }
         }
         finally
         {
             m_Mutex.ReleaseMutex();
-        }
-        if (m_swapBytes)
-        {
-            for (Int32 i = 0; i < length; ++i)
-            {
-                data[i + offset] = IPAddress.HostToNetworkOrder(BitConverter.ToInt32(readBuffer, i * 4));
-            }
-        }
-        else
-        {
-            Buffer.BlockCopy(readBuffer, 0, data, offset << 2, length << 2);
         }
     }
     //
