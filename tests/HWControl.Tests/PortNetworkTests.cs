@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Agilent.CommonBaseband.HWControl;
 using Xunit;
@@ -16,7 +18,7 @@ namespace HWControl.Tests
             for (tcpPort = 42000 + parity; ; tcpPort += 2)
             {
                 try { return new PortServer(board, tcpPort); }
-                catch (System.Net.Sockets.SocketException) { }
+                catch (SocketException) { }
             }
         }
 
@@ -57,6 +59,14 @@ namespace HWControl.Tests
                     port.WriteFifo(Port.BuildTarget(Port.RX, 5, 0), 2, new[] { 21, 22 }, 0, 1000, null);
                     port.ReadRegister(Port.BuildTarget(Port.RX, 0, 0));     // a round trip: the server has taken all before it
                     Assert.Equal(new[] { 21, 22 }, board.TakeFifo(5));
+
+                    // Each stream has its own auxiliary connection: the port the server names in that stream's slot.
+                    TcpListener rxOut1 = new TcpListener(IPAddress.Loopback, 0);
+                    rxOut1.Start();
+                    board[(0x030 + (uint)PortNetwork.Streams.RxOut1) << 2] = ((IPEndPoint)rxOut1.LocalEndpoint).Port;
+                    using (Socket stream = port.OpenStream(PortNetwork.Streams.RxOut1))
+                        Assert.True(rxOut1.Server.Poll(1000000, SelectMode.SelectRead));
+                    rxOut1.Stop();
 
                     int flags = 0;
                     port.EventSubscribe((sender, e) => { flags = e.EventFlags; got.Set(); }, Port.RX, 0x100, true, null);

@@ -603,7 +603,7 @@ namespace Agilent.CommonBaseband.HWControl
         m_Mutex.WaitOne();
         try
         {
-            return OpenAuxConnection(0x030);
+            return OpenAuxConnection(0x030u + ((UInt32)stream));
         }
         finally
         {
