@@ -38,6 +38,10 @@ namespace HWControl.Tests
                 Assert.Equal(rtsa.WindowScale, board[0x17C]);
                 Assert.Equal(rtsa.WindowTaps[rtsa.WindowLength - 1], board[0x178]);     // taps go one by one to the window data register
                 Assert.Equal(rtsa.WindowShiftFactor + rtsa.GainShiftFactor, (board[FFTControl] >> 16) & 15);
+                int length = rtsa.WindowLength;
+                RTSA clone = (RTSA)rtsa.Clone();
+                clone.WindowLength = 32;
+                Assert.Equal(length, rtsa.WindowLength);
 
                 // The buffer the board has ready is read at once; else the buffers swap and the other is awaited.
                 bool trigger;

@@ -371,7 +371,14 @@ namespace Agilent.CommonBaseband.HWControl
 
         public object Clone()
         {
-          return this.MemberwiseClone();
+          RTSA copy = (RTSA)this.MemberwiseClone();
+          copy.m_Windows = new IFFTWindow[m_Windows.Length];      // each window holds its length in use: the copy gets its own
+          for (int i = 0; i < m_Windows.Length; i++)
+          {
+            copy.m_Windows[i] = (IFFTWindow)Activator.CreateInstance(m_Windows[i].GetType());
+            copy.m_Windows[i].CurrentLength = m_Windows[i].CurrentLength;
+          }
+          return copy;
         }
 
         #endregion
