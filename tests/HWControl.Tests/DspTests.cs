@@ -67,6 +67,8 @@ namespace HWControl.Tests
                 double shape = arg < -1 ? 1 : arg > 1 ? 0 : 0.5 * (1 - Math.Sin(0.5 * Math.PI * arg));
                 Assert.True(Math.Abs(mag[k] - shape) < 0.01, "bin " + k + ": " + mag[k] + " against " + shape);
             }
+            filter.Scale = 2;
+            Assert.Equal(2 * mag[0], Magnitudes(filter, 1024)[0], 9);
         }
 
         [Fact]

@@ -209,6 +209,8 @@ namespace Agilent.CommonBaseband.HWControl
 				for(int i = 0; i < m_tapCount; i++) m_h11[i] = temp[i];
 			}
 
+			for(int i = 0; i < m_tapCount; i++) m_h11[i] *= m_scale;
+
 			// Complex modulation
 			if(m_centerFreq == 0)	// Baseband
 			{
