@@ -1,4 +1,5 @@
 using System;
+using System.Xml;
 using Agilent.CommonBaseband.DspLib;
 using Agilent.CommonBaseband.HWControl;
 using Xunit;
@@ -88,6 +89,59 @@ namespace HWControl.Tests
                 double shape = Math.Exp(-(x * x * Math.Log(Math.Sqrt(2.0))));
                 double mag = Math.Sqrt((double)filter.m_A[2 * k] * filter.m_A[2 * k] + (double)filter.m_A[2 * k + 1] * filter.m_A[2 * k + 1]) / 1048576.0;
                 Assert.True(Math.Abs(mag - shape) < 0.01, "bin " + k + ": " + mag + " against " + shape);
+            }
+
+            // A clone has its own response; the delay survives the state's round trip.
+            Complex[] response = new Complex[128], after = new Complex[128];
+            filter.GetResponse(response);
+            Filter clone = (Filter)filter.Clone();
+            clone.Bandwidth = 0.25;
+            clone.GenerateCoefficients();
+            filter.GetResponse(after);
+            Assert.Equal(response, after);
+            XmlDocument doc = new XmlDocument();
+            Filter restored = new Filter();
+            restored.SetState(filter.GetState(doc, doc.CreateElement("Filter")));
+            Assert.Equal(32, restored.Delay);
+
+            // Alternating with the other channel, the taps go to every other slot: the same shape over twice the bins.
+            filter.TapCount = 256;
+            filter.ShareMode = FilterShareModes.Alternating;
+            filter.GenerateCoefficients();
+            step = 1.0 / (0.5 * 256);
+            for (int k = 0; k <= 256; k += 16)
+                Assert.Equal(Math.Exp(-(k * step * k * step * Math.Log(Math.Sqrt(2.0)))), Magnitude(filter.m_A, k), 2);
+        }
+
+        static double Magnitude(int[] coefficients, int bin)
+        {
+            return Math.Sqrt((double)coefficients[2 * bin] * coefficients[2 * bin] + (double)coefficients[2 * bin + 1] * coefficients[2 * bin + 1]) / 1048576.0;
+        }
+
+        [Fact]
+        public void FilterSharedAndDecimatedCoefficientsComeFromBothResponses()
+        {
+            // Shared independent: the default 256-tap filters, then a standard one beside a complex custom one.
+            Filter a = new Filter(), b = new Filter();
+            a.Shape = b.Shape = Filter.FilterShapes.Gaussian;
+            a.GenerateSharedIndependentCoefficients(b);
+            a = new Filter();
+            a.Shape = Filter.FilterShapes.Gaussian;
+            a.TapCount = b.TapCount = 64;
+            b.Shape = Filter.FilterShapes.Custom;
+            b.Mode = Filter.FilterModes.Complex;
+            b.SetCustomFilterTaps(new double[128]);
+            a.GenerateSharedIndependentCoefficients(b);
+            Assert.Contains(a.m_A, c => c != 0);
+
+            // A decimated time response fills the low half of the bins and keeps DC: an impulse passes DC, not 256.
+            foreach (Filter.FilterModes mode in new[] { Filter.FilterModes.Complex, Filter.FilterModes.General })
+            {
+                Filter f = new Filter();
+                double scale = 1;
+                f.CalcCoeff(new double[] { 1, 0, 0, 0 }, 1, mode, null, ref scale, Filter.CalcCoeffFlags.FlagDecimate);
+                Assert.Equal(mode == Filter.FilterModes.General ? 0.5 : 1.0, Magnitude(f.m_A, 0), 2);      // General: half to each of A and B
+                Assert.Equal(0, Magnitude(f.m_A, 256), 2);
             }
         }
 

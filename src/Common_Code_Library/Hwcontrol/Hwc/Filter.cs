@@ -167,14 +167,14 @@ namespace Agilent.CommonBaseband.HWControl
                         {
                             case FilterModes.Complex:
                                 Array.Copy(coefA, 0x100, coefA, 0x300, 0x100);
-                                Array.Clear(coefA, 0, 0x100);
+                                Array.Clear(coefA, 0x100, 0x200);
                                 break;
 
                             case FilterModes.General:
                                 Array.Copy(coefA, 0x100, coefA, 0x300, 0x100);
-                                Array.Clear(coefA, 0, 0x100);
+                                Array.Clear(coefA, 0x100, 0x200);
                                 Array.Copy(coefB, 0x100, coefB, 0x300, 0x100);
-                                Array.Clear(coefB, 0, 0x100);
+                                Array.Clear(coefB, 0x100, 0x200);
                                 break;
                         }
                     }
@@ -459,6 +459,11 @@ namespace Agilent.CommonBaseband.HWControl
             int fftSize = 2 * RoundUpToPower2(Math.Max(this.TapCount, otherFilter.TapCount));
             double[] taps = GetTaps(this, mode);
             double[] otherTaps = GetTaps(otherFilter, mode);
+            int length = 4 * fftSize;
+            if (this.m_Resp.Length < length)
+            {
+                this.m_Resp = new double[length];
+            }
             Array.Clear(this.m_Resp, 0, this.m_Resp.Length);
             switch (mode)
             {
@@ -489,6 +494,7 @@ namespace Agilent.CommonBaseband.HWControl
                         this.m_Resp[(n * 8) + 2] = otherTaps[n * 2] * scale;
                         this.m_Resp[(n * 8) + 3] = otherTaps[(n * 2) + 1] * scale;
                     }
+                    this.TimeRespToFeldsparCoefComplex(fftSize, 1.0);
                     break;
                 }
             }
@@ -499,6 +505,7 @@ namespace Agilent.CommonBaseband.HWControl
             Filter filter = (Filter) base.MemberwiseClone();
             filter.m_A = (int[]) this.m_A.Clone();
             filter.m_B = (int[]) this.m_B.Clone();
+            filter.m_Resp = (double[]) this.m_Resp.Clone();
             return filter;
         }
 
@@ -949,7 +956,7 @@ namespace Agilent.CommonBaseband.HWControl
             spec.Mode = mode;
             spec.Shape = filter.Shape;
             spec.TapCount = filter.TapCount;
-            double[] result = new double[((filter.Mode == FilterModes.Real) ? 1 : 2) * filter.TapCount];
+            double[] result = new double[((mode == FilterModes.Real) ? 1 : 2) * filter.TapCount];
             spec.GetTimeCoef(result);
             return result;
         }
@@ -1006,6 +1013,7 @@ namespace Agilent.CommonBaseband.HWControl
             int fftSize = this.m_TapCount * 2;
             if (this.ShareMode == FilterShareModes.Alternating)
             {
+                Array.Resize(ref this.m_Resp, Math.Max(this.m_Resp.Length, (this.m_TapCount * 4) + 2));
                 Array.Clear(this.m_Resp, this.m_TapCount * 2, this.m_TapCount * 2);
                 for (index = this.m_TapCount - 1; index > 0; index--)
                 {
@@ -1088,6 +1096,10 @@ namespace Agilent.CommonBaseband.HWControl
             if (Utility.GetStateValue(node, "Bandwidth", out doubleValue))
             {
                 this.Bandwidth = doubleValue;
+            }
+            if (Utility.GetStateValue(node, "Delay", out doubleValue))
+            {
+                this.Delay = doubleValue;
             }
             object enumValue;
             if (Utility.GetStateValue(node, "Shape", out enumValue, typeof(FilterShapes)))
