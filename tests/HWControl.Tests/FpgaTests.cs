@@ -1,3 +1,4 @@
+using System;
 using Agilent.CommonBaseband.HWControl;
 using Xunit;
 
@@ -28,6 +29,12 @@ namespace HWControl.Tests
                 rx.Apply(true);
                 Assert.Equal(1, board[0x008]);
                 Assert.Equal(2, board[0x198]);
+
+                // The trigger timer counts from the base time, whatever it held before.
+                DateTime now = new DateTime(2026, 12, 11, 10, 0, 0);
+                rx.TrigTime.SetTime(now.AddHours(-1));
+                rx.TrigTime.SetTime(now);
+                Assert.Equal(now, rx.TrigTime.ReadTime());
             }
         }
 

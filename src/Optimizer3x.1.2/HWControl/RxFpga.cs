@@ -3515,8 +3515,7 @@ namespace Agilent.CommonBaseband.HWControl
 
 			public void SetTime(DateTime currentTime)
 			{
-				DateTime prevTime = ReadTime();
-				ulong nowTicks = (ulong)(currentTime.Ticks - prevTime.Ticks);
+				ulong nowTicks = (ulong)(currentTime.Ticks - m_BaseTime.Ticks);
 				nowTicks *= (ulong)m_ClocksPerTick;
 				registers[0] = (int)nowTicks;
 				registers[1] = (int)(nowTicks >> 32);
