@@ -71,6 +71,16 @@ namespace HWControl.Tests
                 // The coefficient capture port (Feldspar + 0x4000) took A, then B.
                 for (int i = 1; i < 16; i++)
                     Assert.Equal(f1B[i], board[0xC000 + (uint)(4 * i)]);
+
+                // Differential I: the I and I-bar filters line up on their peaks, at the earlier delay.
+                double[] late = new double[result.Coefficients.Length];
+                Array.Copy(result.Coefficients, 0, late, 4, late.Length - 4);
+                cal.SetCorrectionFilter(BbiqInput.IBar, late, result.Delay + 4);
+                cal.InputConfigI = InputConfig.Differential;
+                cal.GetFilterCoefficients(a, b, out delay, 1024, CalFilterOutput.IOnly);
+                Assert.Equal(result.Delay, delay);
+                Dsp.fft(a, 2048, -1);
+                Assert.Equal(result.Delay, Peak(Array.ConvertAll(a, c => c.re)));
             }
         }
 

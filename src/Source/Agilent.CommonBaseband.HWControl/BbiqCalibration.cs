@@ -651,21 +651,21 @@ namespace Agilent.CommonBaseband.HWControl
                 else
                 {
 
-                    int i1Offset = Math.Max(-delayDelta, 0);
+                    int i1Offset = Math.Max(delayDelta, 0);
                     int j = 0;
                     for (int i = i1Offset; i < ntaps1; i++)
                     {
                         coef[j] = scalePlus * cPlus[i] / 2.0;
                         j++;
                     }
-                    i1Offset = Math.Max(delayDelta, 0);
+                    i1Offset = Math.Max(-delayDelta, 0);
                     j = 0;
                     for (int i = i1Offset; i < ntaps2; i++)
                     {
                         coef[j] += scaleMinus * cMinus[i] / 2.0;
                         j++;
                     }
-                    delay = nFilter.Delay + i1Offset;
+                    delay = nFilter.Delay - i1Offset;
                 }
             }
             else
