@@ -206,6 +206,8 @@ namespace Agilent.CommonBaseband.HWControl
 				// handle sector
 				uint sectorIndex = GetSectorNumber(address);
 				retVal = EraseSector(sectorIndex, 1);
+				if (!retVal)
+					break;
 				retVal = WriteSector(sectorIndex, writeBuff, fifoOffset);
 				if (!retVal)
 					break;

@@ -128,12 +128,13 @@ namespace HWControl.Tests
                 Assert.Equal(uint.MaxValue, flash.GetSectorNumber(flash.GetChipSize()));
                 Assert.False(flash.EraseSector(1023, 2));
 
-                // The board's part: each flash operation ends without error and raises FlashDone.
+                // The board's part: each flash operation ends (without error, until it is told to fail) and raises FlashDone.
+                bool failing = false;
                 Thread board_ = new Thread(() =>
                 {
                     while (!stop.WaitOne(5))
                     {
-                        board[0x418] = 0;
+                        board[0x418] = failing ? 0x800 : 0;
                         board.RaiseInterrupt((int)SourceEvent.FlashDone, Port.TX);
                     }
                 });
@@ -153,6 +154,11 @@ namespace HWControl.Tests
                     Assert.True(flash.Read(new ArraySegment<int>(back), 2 * 128 * 1024));
                     Assert.Equal(sector, back);
                     Assert.Equal((int)TxFpga.FlashOpCode.Read, board[0x10C]);
+
+                    // A sector that fails to erase is not written.
+                    failing = true;
+                    Assert.False(flash.Write(new ArraySegment<int>(sector), 2 * 128 * 1024));
+                    Assert.Empty(board.TakeFifo(2));
                 }
                 finally
                 {
