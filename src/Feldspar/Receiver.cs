@@ -1965,6 +1965,7 @@ namespace Agilent.CommonBaseband.HWControl
         for (int n = 0; n < length; n++)
         {
           complexResp[n].re = 1.0;
+          complexRespInv[n].re = 1.0;
         }
         delay = 0;
       }

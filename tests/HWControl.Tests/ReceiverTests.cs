@@ -33,6 +33,8 @@ namespace HWControl.Tests
                 channel.SampleRate = input / 4;
                 channel.ChannelFilter.Shape = Filter.FilterShapes.Gaussian;
                 channel.ChannelFilter.Bandwidth = 0.1;      // no oversampling: the whole factor of 4 is decimation
+                channel.InputFilter.Shape = Filter.FilterShapes.Gaussian;
+                receiver.Channels[1].InputFilter.Shape = Filter.FilterShapes.Shared;
                 string message;
                 Assert.True(receiver.Validate(out message), message);
                 receiver.Apply();
@@ -46,6 +48,9 @@ namespace HWControl.Tests
                 int[] f1A, f1B, f2A, f2B;
                 receiver.GetFilterTaps(out f1A, out f1B, out f2A, out f2B);
                 Assert.Contains(f2A, c => c != 0);
+                // With no calibration object the input filter alone shapes both of filter 1's paths.
+                if (receiver.Calibration == null)
+                    Assert.Equal(f1A, f1B);
                 for (int i = 1; i < 64; i++)
                     Assert.Equal(f2A[i], board[Feldspar + 0x2000 + (uint)(4 * i)]);
             }
