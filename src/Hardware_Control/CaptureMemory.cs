@@ -182,6 +182,7 @@ namespace Agilent.CommonBaseband.HWControl
                     segment.Block = null;
 
             AllocatedSegmentList = new List<CaptureMemorySegment>();
+            m_fastCapInUse = false;
 
             AdjacentList = new LinkedList<CaptureMemoryBlock>();
             FreeLists = new LinkedList<CaptureMemoryBlock>[maxLogSize + 1];

@@ -102,6 +102,8 @@ namespace HWControl.Tests
                 memory.Free(fast);
                 Assert.Equal(free, memory.FreeSpace);
                 Assert.NotNull(memory.Allocate(16, CaptureMemoryType.FastCap));
+                memory.Initialize(8, 512);      // starts afresh: the fast-capture segment is free again
+                Assert.NotNull(memory.Allocate(16, CaptureMemoryType.FastCap));
             }
         }
     }
