@@ -347,6 +347,7 @@ namespace Agilent.CommonBaseband.HWControl
             ReceiverTriggerOutput.Copy(src.m_TriggerOutput, dst.m_TriggerOutput);
             dst.m_NeedApply = src.m_NeedApply;
             dst.m_bypassEnable = src.m_bypassEnable;
+            dst.m_calFilterAutoScaling = src.m_calFilterAutoScaling;
             ReceiverChannel.Copy(src.m_Channels[0], dst.m_Channels[0]);
             ReceiverChannel.Copy(src.m_Channels[1], dst.m_Channels[1]);
         }

@@ -71,6 +71,24 @@ namespace HWControl.Tests
         }
 
         [Fact]
+        public void CopiedSettingsKeepTheTriggerAndCalFilterSettings()
+        {
+            ReceiverSettings src = new ReceiverSettings(HardwareType.Bbiq, 1e8), dst = new ReceiverSettings(HardwareType.Bbiq, 1e8);
+            src.CalFilterAutoScaling = true;
+            ReceiverChannel channel = src.Channels[0];
+            channel.TriggerWait = 7;
+            channel.GenerateMagnitudeMark = true;
+            channel.TriggerFMTCondition = ReceiverChannel.TriggerConditionsForFMT.Entering;
+            channel.TimeQualifiedTriggerMode = ReceiverChannel.TimeQualifiedTriggerModes.LongerThanVal1;
+            ReceiverSettings.Copy(src, dst);
+            Assert.True(dst.CalFilterAutoScaling);
+            Assert.Equal(7u, dst.Channels[0].TriggerWait);
+            Assert.True(dst.Channels[0].GenerateMagnitudeMark);
+            Assert.Equal(ReceiverChannel.TriggerConditionsForFMT.Entering, dst.Channels[0].TriggerFMTCondition);
+            Assert.Equal(ReceiverChannel.TimeQualifiedTriggerModes.LongerThanVal1, dst.Channels[0].TimeQualifiedTriggerMode);
+        }
+
+        [Fact]
         public void CaptureReturnsTheQueuedWordsScaledAndRaw()
         {
             Board board = Board.Get("ReceiverTests.capture");
