@@ -83,6 +83,10 @@ namespace HWControl.Tests
                 Assert.Equal(dram.MemoryAddress, board[0x060]);
                 Assert.Equal(unchecked((int)0xE0004000), board[0x10000]);
                 Assert.Equal(0x10002000, board[0x10004]);
+                board[0x10000] = board[0x10004] = 0;
+                arb.SetMemory(dram, 0, new ArraySegment<Complex>(new[] { new Complex(), new Complex(0.5, -0.25), new Complex(0.25, 0.125) }, 1, 2));
+                Assert.Equal(unchecked((int)0xE0004000), board[0x10000]);
+                Assert.Equal(0x10002000, board[0x10004]);
 
                 // IOnly16Bit in block RAM: four samples a word.
                 MemorySegment bram = new MemorySegment(4, ArbDataFormat.IOnly16Bit);

@@ -657,7 +657,7 @@ namespace Agilent.CommonBaseband.HWControl
                     if (specifiedFormat.Size == 0)
                     {
                         int index = srcOffset;
-                        int max = Math.Min(length, (srcArray.Length + 1) / 2);
+                        int max = Math.Min(length, (srcArray.Length - srcOffset + 1) / 2);
                         for (int i = 0; i < max; i++)
                         {
                             ulong value = 0;
