@@ -87,7 +87,7 @@ namespace HWControl.Tests
             {
                 double x = k * step;
                 double shape = Math.Exp(-(x * x * Math.Log(Math.Sqrt(2.0))));
-                double mag = Math.Sqrt((double)filter.m_A[2 * k] * filter.m_A[2 * k] + (double)filter.m_A[2 * k + 1] * filter.m_A[2 * k + 1]) / 1048576.0;
+                double mag = Magnitude(filter.m_A, k);
                 Assert.True(Math.Abs(mag - shape) < 0.01, "bin " + k + ": " + mag + " against " + shape);
             }
 
