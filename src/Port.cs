@@ -164,6 +164,7 @@ namespace Agilent.CommonBaseband.HWControl
 
         protected const uint IntMaskAddr = 20;
         protected const uint EventClearAddr = 24;
+        protected const uint FifoCountBaseAddr = 0x00020024;
 
         /// <summary>Mutex protecting general access to the driver.</summary>
         protected Mutex m_Mutex;
@@ -192,7 +193,7 @@ namespace Agilent.CommonBaseband.HWControl
         /// <returns>A compressed target ID.</returns>
         public static uint BuildTarget(uint device, uint baseIndex, uint byteAddress = 0)
         {
-            return (uint)((device << 28) | (baseIndex << 24) | byteAddress);
+            return (device << 28) | (baseIndex << 24) | byteAddress;
         }
 
 
@@ -218,7 +219,7 @@ namespace Agilent.CommonBaseband.HWControl
         /// <returns>A compressed target ID.</returns>
         public static uint COMMAND3B(uint device, uint baseIndex, uint byteAddress)
         {
-            return (uint)((device << 28) | (baseIndex << 24) | byteAddress);
+            return (device << 28) | (baseIndex << 24) | byteAddress;
         }
 
         /// <summary>Helper method to combine device, baseIndex, and wordAddress into a target ID for <seealso cref="Port.ReadRegister"/>
@@ -230,7 +231,7 @@ namespace Agilent.CommonBaseband.HWControl
         /// <returns>A compressed target ID.</returns>
         public static uint COMMAND3(uint device, uint baseIndex, uint wordAddress = 0)
         {
-            return (uint)((device << 28) | (baseIndex << 24) | (wordAddress << 2));
+            return (device << 28) | (baseIndex << 24) | (wordAddress << 2);
         }
 
         /// <summary>Mutex protecting general access to the driver.</summary>
@@ -410,8 +411,6 @@ namespace Agilent.CommonBaseband.HWControl
     /// <summary>An extension of the IQ class which defines port connection for local  operation.</summary>
 	public class PortLocal : Port, IPort, IDisposable
 	{
-        const uint c_eventClearAddr = 24;
-        const uint c_fifoCountBaseAddr = 0x00020024;
 
         private DriverWrapper   m_Driver;
                             Log m_Log           = new Log();
@@ -477,8 +476,7 @@ namespace Agilent.CommonBaseband.HWControl
         {
             uint device, baseIndex, byteAddress;
             ParseTarget(target, out device, out baseIndex, out byteAddress);
-            int r = m_Driver.ReadRegister(byteAddress);
-            return r;
+            return m_Driver.ReadRegister(byteAddress);
         }
 
         /// <summary>Read a number of 32-bit values from an IQ object.</summary>
@@ -527,7 +525,7 @@ namespace Agilent.CommonBaseband.HWControl
         {
             uint device, baseIndex, byteAddress;
             ParseTarget(target, out device, out baseIndex, out byteAddress);
-            return (uint)m_Driver.ReadRegister(c_fifoCountBaseAddr + baseIndex * 4);
+            return (uint)m_Driver.ReadRegister(FifoCountBaseAddr + baseIndex * 4);
         }
 
         /// <summary>Read a number of 32-bit values from an IQ object.</summary>
@@ -701,7 +699,7 @@ namespace Agilent.CommonBaseband.HWControl
         }
         public void ClearEvents(int eventMask)
         {
-            m_Driver.WriteRegister(c_eventClearAddr, eventMask);
+            m_Driver.WriteRegister(EventClearAddr, eventMask);
         }
 
         public unsafe int WaitForEvent(int eventMask, int msTimeout, WaitHandle abortEvent)

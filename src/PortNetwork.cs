@@ -9,7 +9,6 @@ namespace Agilent.CommonBaseband.HWControl
 {
   public class PortNetwork : Port, IPort
   {
-    private const uint c_FifoCountBaseAddr = 0x00020024;
     private const int MaxLength = 512 << 10;
     public uint DefaultDevice
     {
@@ -185,8 +184,8 @@ namespace Agilent.CommonBaseband.HWControl
         if (m_useFifoRequest == true)
         {
             {
-                Int32[] block2 = { dataConnectionId, (Int32)target, length };
-                Write(Port.BuildTarget(7, 0, 0x0144), 3, block2);
+                Int32[] request = { dataConnectionId, (Int32)target, length };
+                Write(Port.BuildTarget(7, 0, 0x0144), 3, request);
             }
             int bytesLeft = length << 2;
             int offsetBytes = (offset << 2);
@@ -201,9 +200,9 @@ namespace Agilent.CommonBaseband.HWControl
         }
         else
         {
-            UInt32 Family, IntAddr, Group;
-            ParseTarget(target, out Family, out IntAddr, out Group);
-            UInt32 fullAddr = BuildTarget(Family, 0, c_FifoCountBaseAddr + IntAddr * 4);
+            UInt32 device, baseIndex, byteAddress;
+            ParseTarget(target, out device, out baseIndex, out byteAddress);
+            UInt32 fullAddr = BuildTarget(device, 0, FifoCountBaseAddr + baseIndex * 4);
 
             Stopwatch clock = (msTimeout < 0) ? null : Stopwatch.StartNew();
             CheckAbort(abortEvent);
@@ -243,9 +242,9 @@ namespace Agilent.CommonBaseband.HWControl
 
     public uint CheckFifo(UInt32 target, int msTimeout, WaitHandle abortEvent)
     {
-        UInt32 Family, IntAddr, Group;
-        ParseTarget(target, out Family, out IntAddr, out Group);
-        return (uint)ReadRegister(BuildTarget(Family, 0, c_FifoCountBaseAddr + IntAddr * 4));
+        UInt32 device, baseIndex, byteAddress;
+        ParseTarget(target, out device, out baseIndex, out byteAddress);
+        return (uint)ReadRegister(BuildTarget(device, 0, FifoCountBaseAddr + baseIndex * 4));
     }
 
     public unsafe void ReadFifo(UInt32 target, Int32 length, IntPtr data, int msTimeout, WaitHandle abortEvent)
@@ -328,9 +327,9 @@ namespace Agilent.CommonBaseband.HWControl
     }
     public void WriteFifo(UInt32 target, Int32 length, Int32[] data, Int32 offset, int msTimeout, WaitHandle abortEvent)
     {
-        UInt32 Family, IntAddr, Group;
-        ParseTarget(target, out Family, out IntAddr, out Group);
-        UInt32 fullAddr = BuildTarget(Family, 0, c_FifoCountBaseAddr + IntAddr * 4);
+        UInt32 device, baseIndex, byteAddress;
+        ParseTarget(target, out device, out baseIndex, out byteAddress);
+        UInt32 fullAddr = BuildTarget(device, 0, FifoCountBaseAddr + baseIndex * 4);
 
         Stopwatch clock = (msTimeout < 0) ? null : Stopwatch.StartNew();
         CheckAbort(abortEvent);
@@ -501,7 +500,7 @@ namespace Agilent.CommonBaseband.HWControl
     public void ClearEvents(int eventMask)
     {
         m_Mutex.WaitOne();
-        WriteRegister(Port.BuildTarget(m_defaultDevice, 0, 0x18), eventMask);
+        WriteRegister(Port.BuildTarget(m_defaultDevice, 0, EventClearAddr), eventMask);
         m_Mutex.ReleaseMutex();
     }
 
@@ -521,7 +520,7 @@ namespace Agilent.CommonBaseband.HWControl
             CheckTimeout(clock, msTimeout);
             Thread.Sleep(10);
         }
-        WriteRegister(Port.BuildTarget(m_defaultDevice, 0, 0x0018), result);
+        WriteRegister(Port.BuildTarget(m_defaultDevice, 0, EventClearAddr), result);
         m_Mutex.ReleaseMutex();
         return result;
     }
