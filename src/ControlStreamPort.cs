@@ -143,7 +143,7 @@ namespace Agilent.CommonBaseband.HWControl
             try
             {
                 int l = length;
-                int i = (int)(target >> 2 & 131071);
+                int i = (int)(target >> 2 & 0x1FFFF);
                 while (l > 0)
                 {
                     int n = Math.Min(l, 8192);
@@ -177,7 +177,7 @@ namespace Agilent.CommonBaseband.HWControl
             m_Mutex.WaitOne();
             try
             {
-                AddToBuffer(m_stall | (int)(target >> 2 & 131071));
+                AddToBuffer(m_stall | (int)(target >> 2 & 0x1FFFF));
                 AddToBuffer(data);
                 m_stall = 0;
             }
@@ -201,15 +201,15 @@ namespace Agilent.CommonBaseband.HWControl
         {
             int eventMask;
             uint target;
-            if (m_device == 1)
+            if (m_device == RX)
             {
-                eventMask = 32768;
-                target = BuildTarget(1, 0, 0x0F4);
+                eventMask = (int)RxFpga.EventRegister.Bits.TimeOut;
+                target = BuildTarget(RX, 0, RxFpga.timerAddr);
             }
             else
             {
-                eventMask = 8192;
-                target = BuildTarget(3, 0, 0x54);
+                eventMask = (int)TxFpga.EventRegister.Bits.Timer;
+                target = BuildTarget(TX, 0, TxFpga.timerAddr);
             }
 
             WriteRegister(target, -1);
@@ -220,7 +220,7 @@ namespace Agilent.CommonBaseband.HWControl
 
         public void ClearEvents(int eventMask)
         {
-            WriteRegister(0x18, eventMask);
+            WriteRegister(EventClearAddr, eventMask);
         }
 
         public int WaitForEvent(int eventMask, int msTimeout, WaitHandle abortEvent)

@@ -40,25 +40,25 @@ namespace Agilent.CommonBaseband.HWControl {
         {
             foreach (DictionaryEntry entry in this.Source.Attributes)
             {
-                int num;
-                if (((string)entry.Key == "readLogLength") && int.TryParse((string)entry.Value, out num))
+                int length;
+                if (((string)entry.Key == "readLogLength") && int.TryParse((string)entry.Value, out length))
                 {
-                    this.ReadLogLength = num;
+                    this.ReadLogLength = length;
                     continue;
                 }
-                if (((string)entry.Key == "readFifoLogLength") && int.TryParse((string)entry.Value, out num))
+                if (((string)entry.Key == "readFifoLogLength") && int.TryParse((string)entry.Value, out length))
                 {
-                    this.ReadFifoLogLength = num;
+                    this.ReadFifoLogLength = length;
                     continue;
                 }
-                if (((string)entry.Key == "writeLogLength") && int.TryParse((string)entry.Value, out num))
+                if (((string)entry.Key == "writeLogLength") && int.TryParse((string)entry.Value, out length))
                 {
-                    this.WriteLogLength = num;
+                    this.WriteLogLength = length;
                     continue;
                 }
-                if (((string)entry.Key == "writeFifoLogLength") && int.TryParse((string)entry.Value, out num))
+                if (((string)entry.Key == "writeFifoLogLength") && int.TryParse((string)entry.Value, out length))
                 {
-                    this.WriteFifoLogLength = num;
+                    this.WriteFifoLogLength = length;
                 }
             }
         }

@@ -68,7 +68,7 @@ namespace Agilent.CommonBaseband.HWControl {
             m_stringBuilder.Length = 0;
             m_stringBuilder.AppendFormat("{0,13:f6} {1} {2,8:x} {3,6} ", seconds, rw, target, length);
             int logLength = Math.Min(length, maxLogLength);
-            int* d = (int*)(void*)data;
+            int* d = (int*)data;
             for (int i = 0; i < logLength; ++i)
             {
                 if ((i > 0) && ((i % 8) == 0))
