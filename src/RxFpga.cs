@@ -6384,7 +6384,7 @@ namespace Agilent.CommonBaseband.HWControl
 						clock_rate = 57766; // used to program CH1 DAC
 						// Setup Dither 
 						int period = 15;
-						uint Dither_addr = Port.BuildTarget(2, 0, 0x028);
+						uint Dither_addr = Port.BuildTarget(Port.UTILITY, 0, 0x028);
 						ioPort.WriteRegister(Dither_addr, period);
 						break;
 					case HardwareType.Wbdif:
@@ -6392,17 +6392,17 @@ namespace Agilent.CommonBaseband.HWControl
 						break;
 				}
 
-				uint command_addr = Port.BuildTarget(1, 0, RxFpga.commandAddr);
+				uint command_addr = Port.BuildTarget(Port.RX, 0, RxFpga.commandAddr);
 				ioPort.WriteRegister(command_addr, 0x06000000);
-				uint clockSettings = Port.BuildTarget(1, 0, 0x8104);
+				uint clockSettings = Port.BuildTarget(Port.RX, 0, 0x8104);
 				ioPort.WriteRegister(clockSettings, clock_rate);
-				uint dither_addr = Port.BuildTarget(7, 0, 0x10);
-				ioPort.WriteRegister(dither_addr, 1);
+				uint wait_addr = Port.BuildTarget(7, 0, 0x10);
+				ioPort.WriteRegister(wait_addr, 1);
 				ioPort.WriteRegister(command_addr, 0x02000000);
 				ioPort.WriteRegister(command_addr, 0x08800000);
 				if (deviceType != HardwareType.Dif40)
 				{
-					ioPort.WriteRegister(dither_addr, 20);
+					ioPort.WriteRegister(wait_addr, 20);
 				}
 				else
 				{
@@ -6425,12 +6425,12 @@ namespace Agilent.CommonBaseband.HWControl
 
 				ioPort.WriteRegister(command_addr, 0x0000000a);
 
-				uint FGPA_adc_addr = Port.BuildTarget(1, 0, RxFpga.adcAddr);
-				ioPort.WriteRegister(FGPA_adc_addr, 0x00001000); // setup
+				uint FPGA_adc_addr = Port.BuildTarget(Port.RX, 0, RxFpga.adcAddr);
+				ioPort.WriteRegister(FPGA_adc_addr, 0x00001000); // setup
 				ioPort.Wait(1);
-				ioPort.WriteRegister(FGPA_adc_addr, 0x00000000);// run
+				ioPort.WriteRegister(FPGA_adc_addr, 0x00000000);// run
 
-				ioPort.WriteRegister(Port.BuildTarget(1, 0, RxFpga.eventClearAddr), -1);
+				ioPort.WriteRegister(Port.BuildTarget(Port.RX, 0, RxFpga.eventClearAddr), -1);
 			}
 
 			finally
@@ -6469,7 +6469,7 @@ namespace Agilent.CommonBaseband.HWControl
 		}
 
 
-		#region RTSAVersion Register
+		#region Capability
 		public void SetCapability()
 		{
 			int version = Version.Read();
@@ -6559,7 +6559,7 @@ namespace Agilent.CommonBaseband.HWControl
 			uint sgmntBaseAddr = (uint)((channel == 0) ? 0x4000 : 0x5000);
 			sgmntBaseAddr += (uint)offset;
 			int[] segArray = segments.Array;
-			port.Write(target + sgmntBaseAddr, (int)segments.Count, segArray, (int)segments.Offset);
+			port.Write(target + sgmntBaseAddr, segments.Count, segArray, segments.Offset);
 		}
 
 		public static void SetMemoryDelay(IPort pPort, int currentDelay, int newDelay)
@@ -6567,7 +6567,7 @@ namespace Agilent.CommonBaseband.HWControl
 			if (newDelay != 0 && newDelay == currentDelay)
 				return;
 
-			uint command_addr = Port.BuildTarget(1, 0, RxFpga.commandAddr);
+			uint command_addr = Port.BuildTarget(Port.RX, 0, RxFpga.commandAddr);
 			pPort.Mutex.WaitOne();
 			pPort.BeginBuffering();
 			try
@@ -6577,8 +6577,8 @@ namespace Agilent.CommonBaseband.HWControl
 				if (newDelay == 0)
 				{
 					pPort.WriteRegister(command_addr, 0x00800000);
-					uint dither_addr = Port.BuildTarget(7, 0, 0x10);
-					pPort.WriteRegister(dither_addr, 20);
+					uint wait_addr = Port.BuildTarget(7, 0, 0x10);
+					pPort.WriteRegister(wait_addr, 20);
 				}
 				else
 				{
@@ -6602,7 +6602,7 @@ namespace Agilent.CommonBaseband.HWControl
 		{
 			// Create an FPGA controller if none was specified
 			if (rx == null)
-				rx = new RxFpga(port, Port.BuildTarget(1, 0, 0), HardwareType.Bbiq);
+				rx = new RxFpga(port, Port.BuildTarget(Port.RX, 0, 0), HardwareType.Bbiq);
 
 			MemoryTestSetup(port, rx);
 
@@ -6798,12 +6798,12 @@ namespace Agilent.CommonBaseband.HWControl
 			rx.Command.Write((int)RxFpga.CommandRegister.Bits.Cap0_Flush);
 
 			// Flush and setup RX DMA
-			port.WriteRegister(Port.BuildTarget(1, 0, dmaCmdAddr), 0x20);
+			port.WriteRegister(Port.BuildTarget(Port.RX, 0, dmaCmdAddr), 0x20);
 
 
 			port.EndBuffering();
 			// Stream data to memory
-			port.WriteFifo(Port.BuildTarget(1, 1, 0), len * 2, outVals, 0, 500, null);
+			port.WriteFifo(Port.BuildTarget(Port.RX, 1, 0), len * 2, outVals, 0, 500, null);
 
 			// Begin data capture
 			port.BeginBuffering();
@@ -6812,7 +6812,7 @@ namespace Agilent.CommonBaseband.HWControl
 
 			port.EndBuffering();
 			// Stream stored data from memory
-			port.ReadFifo(Port.BuildTarget(1, 2, 0), len * 2, inVals, 0, 500, (System.Threading.WaitHandle)null);
+			port.ReadFifo(Port.BuildTarget(Port.RX, 2, 0), len * 2, inVals, 0, 500, null);
 
 			// Compare returned data with original
 			for (int i = 0; i < len * 2; ++i)
