@@ -132,11 +132,11 @@ namespace Agilent.CommonBaseband.HWControl
             CaptureMemoryBlock block = GetFreeBlock(logSize);
             if (block == null)
                 return null;
-            CaptureMemorySegment csvSegment = new CaptureMemorySegment(block);
-            csvSegment.TagAddress = FreeTagList[lastIndex];
+            CaptureMemorySegment segment = new CaptureMemorySegment(block);
+            segment.TagAddress = FreeTagList[lastIndex];
             FreeTagList.RemoveAt(lastIndex);
-            csvSegment.TagLogSize = m_tagLogSize;
-            return csvSegment;
+            segment.TagLogSize = m_tagLogSize;
+            return segment;
         }
 
         private bool AllocateTags(int tagCount)
