@@ -1850,7 +1850,7 @@ namespace Agilent.CommonBaseband.HWControl
                 Mark0.Apply( port, force );
                 Mark1.Apply( port, force );
 
-                if (FilterMode1.Function == 1 && (this.filt1NeedApply | force))
+                if (FilterMode1.Function == (int)FilterFunctions.Filter && (this.filt1NeedApply | force))
                 {
                     int len;
                     int mode = (int)FilterMode1.Mode;
@@ -1862,19 +1862,19 @@ namespace Agilent.CommonBaseband.HWControl
 
                     // capture the new coefficients
                     filt1ACoef[0] ^= (0x100 << 14);		// coef at neg freq
-                    port.Write( 0x4000 + target, oldSampleCount, filt1ACoef );
+                    port.Write( Filt1RegionOffset + target, oldSampleCount, filt1ACoef );
                     filt1ACoef[0] ^= (0x100 << 14);		// coef at DC
 
                     if ((mode > 1))
                     {
                         // capture B coef
-                        port.Write( 0x4000 + target, oldSampleCount, filt1BCoef );
+                        port.Write( Filt1RegionOffset + target, oldSampleCount, filt1BCoef );
                     }
 
                     this.filt1NeedApply = false;
                 }
 
-                if (FilterMode2.Function == 1 && (this.filt2NeedApply | force))
+                if (FilterMode2.Function == (int)FilterFunctions.Filter && (this.filt2NeedApply | force))
                 {
                     int len;
                     int mode = (int)FilterMode2.Mode;
@@ -1886,13 +1886,13 @@ namespace Agilent.CommonBaseband.HWControl
 
                     // capture the A coefficients
                     filt2ACoef[0] ^= (0x100 << 14);		// coef at neg freq
-                    port.Write( 0x2000 + target, oldSampleCount, filt2ACoef );
+                    port.Write( Filt2RegionOffset + target, oldSampleCount, filt2ACoef );
                     filt2ACoef[0] ^= (0x100 << 14);		// coef at DC
 
                     if (mode > 1)
                     {
                         // capture B coef
-                        port.Write( 0x2000 + target, oldSampleCount, filt2BCoef );
+                        port.Write( Filt2RegionOffset + target, oldSampleCount, filt2BCoef );
                     }
 
                     this.filt2NeedApply = false;
@@ -1933,23 +1933,23 @@ namespace Agilent.CommonBaseband.HWControl
             int periodSize = Convert.ToInt32( Math.Floor( limit * (1 << 22) ) );
             delta = Math.Round( delta * (1 << 22) );
 
-            int andr = (channel == 0) ?
+            int coarse = (channel == 0) ?
                 (ResamplerA.Coarse) : ResamplerB.Coarse;
 
             if (delta < 0)
             {
                 // need a delay, so period must be negative, bounded
                 // below by -2**23
-                incrementSize = (periodSize < andr) ? periodSize : 0;
-                incrementSize -= andr;
+                incrementSize = (periodSize < coarse) ? periodSize : 0;
+                incrementSize -= coarse;
                 if (incrementSize < -(1 << 23)) incrementSize = -(1 << 23);
             }
             else
             {
                 // need a delay, so period must be positive,
                 // bounded above by 2**23-1
-                incrementSize = (periodSize > andr) ? periodSize : (1 << 24) - 1;
-                incrementSize -= andr;
+                incrementSize = (periodSize > coarse) ? periodSize : (1 << 24) - 1;
+                incrementSize -= coarse;
                 if (incrementSize >= (1 << 23)) incrementSize = (1 << 23) - 1;
             }
 
@@ -2103,10 +2103,10 @@ namespace Agilent.CommonBaseband.HWControl
                 if (z > dmax)
                 {
                     // answer is either <= dmax or between den & z
-                    Int32 n = (Int32)(dmax - den) / nextNum;
+                    Int32 n = (dmax - den) / nextNum;
                     if (n == 0) break;
-                    Int32 d = (Int32)(den + n * nextNum);
-                    Int32 t = (Int32)(num + n * i);
+                    Int32 d = den + n * nextNum;
+                    Int32 t = num + n * i;
                     if (Math.Abs( t / (Double)d - number ) >= Math.Abs( i / (Double)nextNum - number )) break;
                     i = t;
                     nextNum = d;
@@ -2114,13 +2114,13 @@ namespace Agilent.CommonBaseband.HWControl
                 }
                 den = nextNum;
                 nextNum = (Int32)z;
-                Int32 tt = (Int32)(num + (Int32)w * i);
+                Int32 tt = num + (Int32)w * i;
                 num = i;
                 i = tt;
                 v -= w;
             }
             numerator = number < 0 ? -i : i;
-            denominator = (Int32)nextNum;
+            denominator = nextNum;
         }
 
 
@@ -2257,7 +2257,7 @@ namespace Agilent.CommonBaseband.HWControl
             // Initiate capture of status & state values
 
             uint addr = (target + 0xFC);
-            ioPort.WriteRegister( (uint)(addr + 0), 0x80 );
+            ioPort.WriteRegister( addr, 0x80 );
 
             ioPort.Wait( 10 );
 
@@ -2271,7 +2271,7 @@ namespace Agilent.CommonBaseband.HWControl
 
         public void ReadState( int[] state )
         {
-            int[] z = new int[]
+            int[] readOrder = new int[]
                                 {
                                 ModeB_Addr, LO2B_Addr, LO2B_Addr+1, LO2B_Addr+2,
                                 LO2BDelta_Addr, PhaseNoiseB_Addr, ScaleB_Addr, ScaleB_Addr+1,
@@ -2292,13 +2292,13 @@ namespace Agilent.CommonBaseband.HWControl
                                 NoiseConfigAddr, SeedAddr
                                 };
 
-            int[] zz = new int[Mark0Addr];	// 0-60
+            int[] readValues = new int[Mark0Addr];	// 0-60
             uint addr = (target + 0xFC);
-            ioPort.WriteRegister( (uint)(addr + 0), 0x40 );
+            ioPort.WriteRegister( addr, 0x40 );
             ioPort.Wait( 10 );
-            ioPort.Read( (uint)target, Mark0Addr, zz );
+            ioPort.Read( target, Mark0Addr, readValues );
             for (int l = 0; l < Mark0Addr; ++l )
-                state[z[l]] = zz[l];
+                state[readOrder[l]] = readValues[l];
         }
 
 
@@ -2546,7 +2546,7 @@ namespace Agilent.CommonBaseband.HWControl
         {
             uint addr = (target + 0xFC);
 
-            port.WriteRegister( (uint)(addr + 0), trig );
+            port.WriteRegister( addr, trig );
         }
 
         #endregion
