@@ -129,8 +129,8 @@ namespace Agilent.CommonBaseband.HWControl
         TraceEnabled = true;
       }
       ActivePort = m_pPort;
-      m_Feldspar = new Feldspar(m_pPort, Port.COMMAND3B(1, 0, FeldsparBaseAddr));
-      m_RxFpga = new RxFpga(m_pPort, Port.COMMAND3(1, 0), hwType);
+      m_Feldspar = new Feldspar(m_pPort, Port.COMMAND3B(Port.RX, 0, FeldsparBaseAddr));
+      m_RxFpga = new RxFpga(m_pPort, Port.COMMAND3(Port.RX, 0), hwType);
       m_RxFpga.Adc.Invert = invertAdcData ? 1 : 0;
       Calibration = calibration;                  // initialize all the tap coefficients and enable fields
       m_adcClockRate = adcClockRate;
@@ -142,7 +142,7 @@ namespace Agilent.CommonBaseband.HWControl
       m_appliedSettings = new ReceiverSettings(hwType, m_adcClockRate);
       portEventDelegate = PortEventHandler;
       MemoryManager = new CaptureMemoryManager(Utility.Log2Floor(((uint)memorySizeMBytes) << 17));
-      ControlStreamPort csPort = new ControlStreamPort(m_pPort, Port.BuildTarget(1, 1));                 // always the same Bank ID
+      ControlStreamPort csPort = new ControlStreamPort(m_pPort, Port.BuildTarget(Port.RX, 1));                 // always the same Bank ID
       ControlStream = new ControlStream(csPort, controlStreamEnable, controlStreamDisable, controlStreamConnect, controlStreamDisconnect);
       m_RTSABufferInfo = new RTSABuffer();
     }
@@ -498,12 +498,12 @@ namespace Agilent.CommonBaseband.HWControl
               muxStall |= taps2 > m_Feldspar.FilterMode2.TapCount;
               m_Feldspar.FilterMode2.TapCount = taps2;
               int length = 2 * ((chanFilter.Mode == Filter.FilterModes.Real || chanFilter.Mode == Filter.FilterModes.DualReal) ? tapCount2 + 1 : tapCount2 * 2);
-              int[] array = new int[length];
-              int[] array2 = new int[length];
-              Array.Copy(chanFilter.m_A, array, length);
-              Array.Copy(chanFilter.m_B, array2, length);
-              m_Feldspar.Filter2ACoefficients = array;       // loads coefficients to hardware
-              m_Feldspar.Filter2BCoefficients = array2;
+              int[] coefficientsA = new int[length];
+              int[] coefficientsB = new int[length];
+              Array.Copy(chanFilter.m_A, coefficientsA, length);
+              Array.Copy(chanFilter.m_B, coefficientsB, length);
+              m_Feldspar.Filter2ACoefficients = coefficientsA;       // loads coefficients to hardware
+              m_Feldspar.Filter2BCoefficients = coefficientsB;
 
               Filter chanFilterA = m_Channels[0].ChannelFilter;
               Filter chanFilterB = m_Channels[1].ChannelFilter;
@@ -2970,24 +2970,24 @@ namespace Agilent.CommonBaseband.HWControl
       if ((m_RTSA.ActiveMeasurements & RTSA.MeasurementType.Persistence) != 0)
       {
         // Flush some of the old histogram data, if present
-        m_pPort.FlushFifo(Port.BuildTarget(1, (uint)(Port.Target.Hist2)), 0x80000, m_timeToFlushHistogramData, abortEvent);
-        m_pPort.FlushFifo(Port.BuildTarget(1, (uint)(Port.Target.Hist3)), 48994, m_timeToFlushHistogramData, abortEvent);
+        m_pPort.FlushFifo(Port.BuildTarget(Port.RX, (uint)(Port.Target.Hist2)), 0x80000, m_timeToFlushHistogramData, abortEvent);
+        m_pPort.FlushFifo(Port.BuildTarget(Port.RX, (uint)(Port.Target.Hist3)), 48994, m_timeToFlushHistogramData, abortEvent);
         int commandValue = 0x60;
-        m_pPort.WriteRegister(Port.COMMAND3B(1, 0, 0x20024), commandValue);
+        m_pPort.WriteRegister(Port.COMMAND3B(Port.RX, 0, RxFpga.dmaCmdAddr), commandValue);
       }
       if ((m_RTSA.ActiveMeasurements & RTSA.MeasurementType.Spectrum) != 0)
       {
         // Flush the detector FIFOS
-        m_pPort.FlushFifo(Port.BuildTarget(1, (uint)(Port.Target.Hist3)), (int)FastCapSize, m_timeToFlushSpectrumData, abortEvent);
+        m_pPort.FlushFifo(Port.BuildTarget(Port.RX, (uint)(Port.Target.Hist3)), (int)FastCapSize, m_timeToFlushSpectrumData, abortEvent);
         int commandValue = 0x40;
-        m_pPort.WriteRegister(Port.COMMAND3B(1, 0, 0x20024), commandValue);
+        m_pPort.WriteRegister(Port.COMMAND3B(Port.RX, 0, RxFpga.dmaCmdAddr), commandValue);
       }
     }
 
     private bool CheckRTSABuffers(WaitHandle abortEvent)
     {
-      if (m_pPort.CheckFifo(Port.BuildTarget(1, (uint)(Port.Target.Hist2)), -1, abortEvent) != 0 ||
-        m_pPort.CheckFifo(Port.BuildTarget(1, (uint)(Port.Target.Hist3)), -1, abortEvent) != 0)
+      if (m_pPort.CheckFifo(Port.BuildTarget(Port.RX, (uint)(Port.Target.Hist2)), -1, abortEvent) != 0 ||
+        m_pPort.CheckFifo(Port.BuildTarget(Port.RX, (uint)(Port.Target.Hist3)), -1, abortEvent) != 0)
       {
         return true;
       }
@@ -3733,7 +3733,7 @@ namespace Agilent.CommonBaseband.HWControl
     {
       int length = Math.Min(m_appliedSettings.Channels[channel].m_DataLen, rawData.Length);
       uint targetIndex = (uint)(channel == 0 ? Port.Target.DataIq0 : Port.Target.DataIq1);
-      IOPort.ReadFifo(Port.BuildTarget(1, targetIndex), length, rawData, 0, msTimeout, abortEvent);
+      IOPort.ReadFifo(Port.BuildTarget(Port.RX, targetIndex), length, rawData, 0, msTimeout, abortEvent);
     }
 
     /// <summary>
@@ -3746,7 +3746,7 @@ namespace Agilent.CommonBaseband.HWControl
     public void GetRawData(int channel, ArraySegment<int> rawData, int msTimeout, WaitHandle abortEvent)
     {
       uint targetIndex = (uint)(channel == 0 ? Port.Target.DataIq0 : Port.Target.DataIq1);
-      IOPort.ReadFifo(Port.BuildTarget(1, targetIndex), rawData.Count, rawData.Array, rawData.Offset, msTimeout, abortEvent);
+      IOPort.ReadFifo(Port.BuildTarget(Port.RX, targetIndex), rawData.Count, rawData.Array, rawData.Offset, msTimeout, abortEvent);
     }
 
     /// <summary>
@@ -3760,7 +3760,7 @@ namespace Agilent.CommonBaseband.HWControl
     public void GetRawData(int channel, IntPtr rawData, int length, int msTimeout, WaitHandle abortEvent)
     {
       uint targetIndex = (uint)(channel == 0 ? Port.Target.DataIq0 : Port.Target.DataIq1);
-      IOPort.ReadFifo(Port.BuildTarget(1, targetIndex), length, rawData, msTimeout, abortEvent);
+      IOPort.ReadFifo(Port.BuildTarget(Port.RX, targetIndex), length, rawData, msTimeout, abortEvent);
     }
     /// <summary>
     /// Gets the number of samples for which demodulator control was inhibited when the last capture completed.
@@ -3801,7 +3801,7 @@ namespace Agilent.CommonBaseband.HWControl
         m_RxFpga.Command.Write(index);
         int length = 1 << (segment.TagLogSize + 1);     // 8 ints, 4 words of 2 ints each
         int[] data = new int[length];
-        IOPort.ReadFifo(Port.BuildTarget(1, (uint)Port.Target.DataIq0 + (uint)channelIndex), length, data, 0, 100, null);
+        IOPort.ReadFifo(Port.BuildTarget(Port.RX, (uint)Port.Target.DataIq0 + (uint)channelIndex), length, data, 0, 100, null);
         return data;
       }
       finally
@@ -4128,7 +4128,7 @@ namespace Agilent.CommonBaseband.HWControl
         m_Feldspar.Trigger(Feldspar.TriggerRegister.ResetResampleTime | Feldspar.TriggerRegister.ResetFilter);
         m_RxFpga.Command.Write((int)RxFpga.CommandValues.DSP_FLUSH_CAP0 | (int)RxFpga.CommandValues.DSP_FLUSH_CAP1 | (int)RxFpga.CommandValues.DSP_FLUSH_FAST_CAP);
         int commandValue = 0x60;
-        m_pPort.WriteRegister(Port.COMMAND3B(1, 0, 0x20024), commandValue);
+        m_pPort.WriteRegister(Port.COMMAND3B(Port.RX, 0, RxFpga.dmaCmdAddr), commandValue);
         if (holdoff != 0)
         {
           m_RxFpga.Adc.TrigHold = holdoff;

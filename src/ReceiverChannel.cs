@@ -353,9 +353,9 @@ public class ReceiverChannel : ICloneable
                 }
                 else
                 {
-                    int num;
+                    int exponent;
                     double frac;
-                    Feldspar.FractionExponent(1.0 / m_BlocksPerCapture, out frac, out num);
+                    Feldspar.FractionExponent(1.0 / m_BlocksPerCapture, out frac, out exponent);
                     return frac * 2.0;
                 }
             }
@@ -1373,12 +1373,12 @@ public class ReceiverChannel : ICloneable
         {
             int destOffset = dataSegment.Offset;
             int count = dataSegment.Count;
-            int num = Math.Min(rawData.Length / 2, count);
+            int sampleCount = Math.Min(rawData.Length / 2, count);
             if (dataSegment is ArraySegment<double> arraySegment)
             {
-                var segmentData = (double[])arraySegment.Array;
+                var segmentData = arraySegment.Array;
 
-                for (var destIndex = 0; destIndex < num; ++destIndex)
+                for (var destIndex = 0; destIndex < sampleCount; ++destIndex)
                 {
                     var iOffset = destIndex * 2;
                     // check for any overload
@@ -1397,7 +1397,7 @@ public class ReceiverChannel : ICloneable
             else // Assume as<float>
             {
                 var segmentData = (float[])(object)dataSegment.Array;
-                for (var destIndex = 0; destIndex < num; ++destIndex)
+                for (var destIndex = 0; destIndex < sampleCount; ++destIndex)
                 {
                     int iOffset = destIndex * 2;
                     // check for any overload
@@ -1418,14 +1418,14 @@ public class ReceiverChannel : ICloneable
         // magnitude squared data is read from FPGA as 64-bit words
         private static unsafe void ScaleMagSquared<T>(IntPtr rawPtr, ArraySegment<T> dataSegment, double scaleFactor, ref bool overload)
         {
-            int num = dataSegment.Count;
+            int sampleCount = dataSegment.Count;
             int destOffset = dataSegment.Offset;
 
             var rawDataPtr = (ulong*)rawPtr;
             if (dataSegment is ArraySegment<double> arraySegment)
             {
-                var segmentData = (double[])arraySegment.Array;
-                for (var i = 0; i < num; ++i)
+                var segmentData = arraySegment.Array;
+                for (var i = 0; i < sampleCount; ++i)
                 {
                     if ((*rawDataPtr & 0x00000001) != 0)
                     {
@@ -1438,7 +1438,7 @@ public class ReceiverChannel : ICloneable
             else
             {// Assume as<float>
                 var segmentData = (float[])(object)dataSegment.Array;
-                for (var i = 0; i < num; ++i)
+                for (var i = 0; i < sampleCount; ++i)
                 {
                     if ((*rawDataPtr & 0x00000001) != 0)
                     {
@@ -1457,7 +1457,7 @@ public class ReceiverChannel : ICloneable
             int numberOfPackedSamples = Math.Min(rawData.Length, count / 2);
             if (dataSegment is ArraySegment<double> arraySegment)
             {
-                var segmentData = (double[])arraySegment.Array;
+                var segmentData = arraySegment.Array;
                 for (var destIndex = 0; destIndex < numberOfPackedSamples; ++destIndex)
                 {
                     var destOffsetStride = destIndex * 2;
@@ -1489,7 +1489,7 @@ public class ReceiverChannel : ICloneable
 
             if (dataSegment is ArraySegment<double> arraySegment)
             {
-                var dataSegmentData = (double[])arraySegment.Array;
+                var dataSegmentData = arraySegment.Array;
                 for (var i = 0; i < numberOfPackedSamples; ++i)
                 {
                     dataSegmentData[destOffset++] = *rawDataPointer++ * scaleI;
@@ -1512,11 +1512,11 @@ public class ReceiverChannel : ICloneable
             int destOffset = dataSegment.Offset;
             int count = dataSegment.Count;
             const int iMask = ~1;
-            int num = Math.Min(rawData.Length, count) / 2;
+            int numberOfPackedSamples = Math.Min(rawData.Length, count) / 2;
             if (dataSegment is ArraySegment<double> arraySegment)
             {
-                var segmentData = (double[])arraySegment.Array;
-                for (var destOffsetStride = 0; destOffsetStride < num; ++destOffsetStride)
+                var segmentData = arraySegment.Array;
+                for (var destOffsetStride = 0; destOffsetStride < numberOfPackedSamples; ++destOffsetStride)
                 {
                     int comparisonStride = destOffsetStride * 2;
                     // iMask removes the overload bit
@@ -1532,7 +1532,7 @@ public class ReceiverChannel : ICloneable
             else
             {
                 var segmentData = (float[])(object)dataSegment.Array;
-                for (var destOffsetStride = 0; destOffsetStride < num; ++destOffsetStride)
+                for (var destOffsetStride = 0; destOffsetStride < numberOfPackedSamples; ++destOffsetStride)
                 {
                     var destComparisonStride = destOffsetStride * 2;
                     // iMask removes the overload bit
@@ -1555,7 +1555,7 @@ public class ReceiverChannel : ICloneable
             var rawDataPointer = (int*)rawData;
             if (dataSegment is ArraySegment<double> arraySegment)
             {
-                var segmentData = (double[])arraySegment.Array;
+                var segmentData = arraySegment.Array;
                 for (var i = 0; i < numberOfPackedSamples; ++i)
                 {
                     // iMask removes the overload bit
