@@ -34,7 +34,7 @@ namespace Agilent.CommonBaseband.HWControl
 			bool ret;
 			for (int i = 0; i < noOfSectors; i ++) {
 				sectorIndex = firstSector + (uint)i;
-				flashSize = (uint)(128*1024/8);
+				flashSize = c_sectorSize / 8;
 				flashAddr = (sectorIndex * c_sectorSize) >> 3;
 
 				this.BeginOperation(flashSize, flashAddr, TxFpga.FlashOpCode.SectorErase);
@@ -87,16 +87,16 @@ namespace Agilent.CommonBaseband.HWControl
 			uint offset = (uint) (buffer.Offset * elemSize);
 			int fifoOffset = (int) offset / 4;                                                                   // FIFO Reads are at least 32 bit
 
-			uint readByteLienght = (uint)(buffer.Count * elemSize);
+			uint readByteLength = (uint)(buffer.Count * elemSize);
 
 			// head and tail alignment of first 64bit flash read
 			// This means that unless the start/end addresses can be 64-bit aligned
 			// at the respective ends, the FIFO must be written typically writing beyond these end points.
 			uint firstOffset = address & 0x7;
-			uint endOffset = (address + readByteLienght) & 0x7;
+			uint endOffset = (address + readByteLength) & 0x7;
 			uint endPadding = (0x8 - endOffset) & 0x7;
 
-			uint numElem64 = (firstOffset + readByteLienght + endPadding) / 8;                         // num of 64bit elements!
+			uint numElem64 = (firstOffset + readByteLength + endPadding) / 8;                         // num of 64bit elements!
 
 
 			// create Write buffer to handle byte shifts for firstread 
@@ -117,11 +117,11 @@ namespace Agilent.CommonBaseband.HWControl
 			TxMuxConnections muxConn = this.SetMuxForFlashAccess();
 
 			this.BeginOperation(numElem64, address >> 3, TxFpga.FlashOpCode.Read);
-			this.m_source.IOPort.ReadFifo(Port.BuildTarget(3u, 3u, (uint)0), (int)numElem64 * 2, writeBuff, fifoOffset, msTimeout, null);
+			this.m_source.IOPort.ReadFifo(Port.BuildTarget(Port.TX, 3u, 0), (int)numElem64 * 2, writeBuff, fifoOffset, msTimeout, null);
 			bool retVal = EndOperation();
 			if (retVal) {
 				if (useBuff){
-					System.Buffer.BlockCopy(writeBuff, (int)firstOffset, buffer.Array, (int)offset, (int)readByteLienght);
+					System.Buffer.BlockCopy(writeBuff, (int)firstOffset, buffer.Array, (int)offset, (int)readByteLength);
 				}
 				else if (endOffset != 0)
 				{
@@ -130,10 +130,10 @@ namespace Agilent.CommonBaseband.HWControl
 					uint tmpFlashAddress = (address >> 3) + numElem64;
 
 					this.BeginOperation(1, tmpFlashAddress, TxFpga.FlashOpCode.Read);
-					this.m_source.IOPort.ReadFifo(Port.BuildTarget(3u, 3u, (uint)0), 2, tmpWriteBuf, 0);
+					this.m_source.IOPort.ReadFifo(Port.BuildTarget(Port.TX, 3u, 0), 2, tmpWriteBuf, 0);
 					retVal = EndOperation();
 					if (retVal) {
-						offset = offset + readByteLienght - endOffset;
+						offset = offset + readByteLength - endOffset;
 						System.Buffer.BlockCopy(tmpWriteBuf, 0, buffer.Array, (int)offset, (int)endOffset);					}
 				}
 			}
@@ -166,7 +166,7 @@ namespace Agilent.CommonBaseband.HWControl
 				return false;
 
 			// sector handling
-			uint addressMask = (128 * 1024)-1;
+			uint addressMask = c_sectorSize - 1;
 
 			// buffer handling
 			int[] writeBuff = (buffer.Array as int[]);
@@ -228,7 +228,7 @@ namespace Agilent.CommonBaseband.HWControl
 				throw new FlashBusyException();
 			}
 			m_source.ClearEvents(SourceEvent.FlashDone);
-			this.m_txFpga.Error.Write(0x800);
+			this.m_txFpga.Error.Write((int)TxFpga.ErrorRegister.Bits.FlashErr);
 			this.m_flash.BeginOperation((int)length, (int)address, opCode);
 		}
 
@@ -247,7 +247,7 @@ namespace Agilent.CommonBaseband.HWControl
 			{
 				return false;
 			}
-			return (m_txFpga.Error.Read() & 0x800) == 0;
+			return (m_txFpga.Error.Read() & (int)TxFpga.ErrorRegister.Bits.FlashErr) == 0;
 		}
 
 		private TxMuxConnections SetMuxForFlashAccess()
@@ -280,7 +280,7 @@ namespace Agilent.CommonBaseband.HWControl
 		{
 			int numElem64 = Math.Min(((data.Length - offset) >> 4) << 3, 2*1024*8); // 16384 * 64 bit == 128 KByte
 			this.BeginOperation((uint)numElem64, sectorIndex << 14, TxFpga.FlashOpCode.BufferedWrite);
-			m_source.IOPort.WriteFifo(Port.BuildTarget(3u, 2u, (uint)0), numElem64 * 2, data, offset, -1, null);
+			m_source.IOPort.WriteFifo(Port.BuildTarget(Port.TX, 2u, 0), numElem64 * 2, data, offset, -1, null);
 			return EndOperation();
 
 		}

@@ -80,7 +80,7 @@ namespace Agilent.CommonBaseband.HWControl
     internal const int FastCapSizeLog = 11;
     internal const int FastCapSize = 1 << FastCapSizeLog;
     // All Feldspar addresses are offset by 0x8000
-    private const int FeldsparBaseAddr = 0x8000;
+    internal const int FeldsparBaseAddr = 0x8000;
     internal double m_feldsparCclkRate;                 // set only at construct time
     internal double m_fpgaSandboxClockRate;             // set only at construct time
     internal double m_adcClockRate;
@@ -452,7 +452,7 @@ namespace Agilent.CommonBaseband.HWControl
         bool muxStall = false;
         if ((needApply & ApplyMasks.ApplyChanFilter) != 0)
         {
-          m_Feldspar.FilterMode2.Function = 0;
+          m_Feldspar.FilterMode2.Function = (int)FilterFunctions.Bypass;
           m_Feldspar.FilterMode2.DecimationA = 0;
           m_Feldspar.FilterMode2.DecimationB = 0;
           m_RxFpga.MarkDelay.AOut = 0;

@@ -323,7 +323,7 @@ namespace Agilent.CommonBaseband.HWControl
                 for (int i = 0; i < 4; i++)
                 {
                     uint temp = (uint)((data >> (i*16)) & 0xFFFF);
-                    WritePresto(address+(uint)i, (uint)temp);
+                    WritePresto(address+(uint)i, temp);
                 }
             }
             finally

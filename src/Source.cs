@@ -108,8 +108,8 @@ namespace Agilent.CommonBaseband.HWControl
 
 
             m_Channels = new SourceChannel[2];
-            m_TxFpga = new TxFpga(m_pPort, Port.BuildTarget(3, 0, 0), m_hwType);
-            m_Feldspar = new Feldspar(m_pPort, Port.BuildTarget(3, 0, 32768));
+            m_TxFpga = new TxFpga(m_pPort, Port.BuildTarget(Port.TX, 0, 0), m_hwType);
+            m_Feldspar = new Feldspar(m_pPort, Port.BuildTarget(Port.TX, 0, Receiver.FeldsparBaseAddr));
             m_Channels[0] = new SourceChannel(m_dacSampleRate, m_defaultCF, new Arb(m_pPort, m_TxFpga));
             m_Channels[1] = new SourceChannel(m_dacSampleRate, m_defaultCF, null);
             m_Signal = new SourceSignal();
@@ -117,7 +117,7 @@ namespace Agilent.CommonBaseband.HWControl
             m_FlashMemory = new FlashMemory(this);
             m_DacConstant = new IQ();
             m_NoDelayMarks = new SourceMarkMask(m_TxFpga.DataDelay.Mask);
-            ControlStreamPort pCtrl = new ControlStreamPort(m_pPort, Port.BuildTarget(3, 2, 0));
+            ControlStreamPort pCtrl = new ControlStreamPort(m_pPort, Port.BuildTarget(Port.TX, 2, 0));
 
             this.ControlStream = new ControlStream(pCtrl,
                 new VoidDelegate(controlStreamEnable),
@@ -460,8 +460,8 @@ namespace Agilent.CommonBaseband.HWControl
                     {
                         case Filter.FilterShapes.None:
                             {
-                                saveflow |= m_Feldspar.FilterMode1.Function != 0;
-                                m_Feldspar.FilterMode1.Function = 0;
+                                saveflow |= m_Feldspar.FilterMode1.Function != (int)FilterFunctions.Bypass;
+                                m_Feldspar.FilterMode1.Function = (int)FilterFunctions.Bypass;
                                 break;
                             }
 
@@ -475,8 +475,8 @@ namespace Agilent.CommonBaseband.HWControl
                                 Filter pFilter = m_Channels[0].ChannelFilter;
                                 m_Feldspar.FilterMode1.Mode = (Feldspar.FilterModes)pFilter.Mode;
 
-                                saveflow |= m_Feldspar.FilterMode1.Function == 0;
-                                m_Feldspar.FilterMode1.Function = 1;
+                                saveflow |= m_Feldspar.FilterMode1.Function == (int)FilterFunctions.Bypass;
+                                m_Feldspar.FilterMode1.Function = (int)FilterFunctions.Filter;
                                 m_Feldspar.FilterMode1.FastUpdate = true;
 
                                 numTaps = pFilter.TapCount;
@@ -542,9 +542,9 @@ namespace Agilent.CommonBaseband.HWControl
 
                     if (m_Channels[0].m_Modulation == ModulationTypes.ModFM)
                     {
-                        long C = (long)Math.Round(lo2Cf * 16777216);
-                        lo2CoarseWord = (int)(C >> 24);
-                        lo2FineWord = (int)(C & 0xFFFFFF);
+                        long lo2Word = (long)Math.Round(lo2Cf * 16777216);
+                        lo2CoarseWord = (int)(lo2Word >> 24);
+                        lo2FineWord = (int)(lo2Word & 0xFFFFFF);
                         lo2Modulus = 0;
                     }
                     else
@@ -563,9 +563,9 @@ namespace Agilent.CommonBaseband.HWControl
 
                     if (m_Channels[1].m_Modulation == ModulationTypes.ModFM)
                     {
-                        long D = (long)Math.Round(lo2Cf * 16777216);
-                        lo2CoarseWord = (int)(D >> 24);
-                        lo2FineWord = (int)(D & 0xFFFFFF);
+                        long lo2Word = (long)Math.Round(lo2Cf * 16777216);
+                        lo2CoarseWord = (int)(lo2Word >> 24);
+                        lo2FineWord = (int)(lo2Word & 0xFFFFFF);
                         lo2Modulus = 0;
                     }
                     else

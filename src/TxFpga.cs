@@ -1277,11 +1277,11 @@ namespace Agilent.CommonBaseband.HWControl {
             int[] dataToRead = data.Array as int[];
             if(dataToRead != null) {
                 int intOffset = byteOffset/4;
-                mIOPort.ReadFifo(Port.BuildTarget(3, 3, 0), wordCount, dataToRead, intOffset);
+                mIOPort.ReadFifo(Port.BuildTarget(Port.TX, 3, 0), wordCount, dataToRead, intOffset);
             }
             else {
                 dataToRead = new int[wordCount];
-                mIOPort.ReadFifo(Port.BuildTarget(3, 3, 0), wordCount, dataToRead, 0); // read data from dram 
+                mIOPort.ReadFifo(Port.BuildTarget(Port.TX, 3, 0), wordCount, dataToRead, 0); // read data from dram 
                 // copy into the caller's type T array
                 System.Buffer.BlockCopy(dataToRead, 0, data.Array, byteOffset, byteCount);
             }
@@ -1314,10 +1314,10 @@ namespace Agilent.CommonBaseband.HWControl {
                 int wordCount = Math.Min(remainingByteCount, dramDataLimit) >> 2;
                 if(isOtherType) {
                     System.Buffer.BlockCopy(data.Array, intOffset*4, dataToWrite, 0, wordCount*4);
-                    mIOPort.Write(Port.BuildTarget(3, 0, dramDataAddr), wordCount, dataToWrite);
+                    mIOPort.Write(Port.BuildTarget(Port.TX, 0, dramDataAddr), wordCount, dataToWrite);
                 }
                 else {
-                    mIOPort.Write(Port.BuildTarget(3, 0, dramDataAddr), wordCount, dataToWrite, intOffset); // write data to dram 
+                    mIOPort.Write(Port.BuildTarget(Port.TX, 0, dramDataAddr), wordCount, dataToWrite, intOffset); // write data to dram 
                 }
                 intOffset += wordCount;
                 remainingByteCount -= (wordCount * 4);
@@ -1333,7 +1333,7 @@ namespace Agilent.CommonBaseband.HWControl {
             TxMuxConnections oldEnable = mMux.Enable;
             mMux.Enable &= ~(TxMuxConnections.FromFeldA_ToProc | TxMuxConnections.FromFeldB_ToProc | TxMuxConnections.FromArb_ToProc | TxMuxConnections.FromDsp_ToProc);
             mMux.Apply(false);
-            mIOPort.WriteRegister(Port.BuildTarget(3, 0, dmaCmdAddr), 0x40);
+            mIOPort.WriteRegister(Port.BuildTarget(Port.TX, 0, dmaCmdAddr), 0x40);
             int state = mControl.DramEn;
             mControl.DramEn = 0;
             mControl.Apply(false);
@@ -1365,12 +1365,12 @@ namespace Agilent.CommonBaseband.HWControl {
             int byteCount = data.Count * elementByteLength;
             System.Buffer.BlockCopy(data.Array, byteOffset, mBlockRam, intOffset, byteCount);
             mBlockRamCount = Math.Min(mBlockRam.Length/2, Math.Max(mBlockRamCount, address + byteCount/8));  // mBlock ram is two words per element
-            mIOPort.Write(Port.BuildTarget(3, 0, (uint)(blockRamAddr + intOffset)), byteCount/4, mBlockRam, intOffset/4);
+            mIOPort.Write(Port.BuildTarget(Port.TX, 0, (uint)(blockRamAddr + intOffset)), byteCount/4, mBlockRam, intOffset/4);
             
         }
         public void MoveBlockRam(int srcAddr, int dstAddr, int length) {
             System.Buffer.BlockCopy(mBlockRam, srcAddr*8, mBlockRam, dstAddr*8, length*8);
-            uint target = Port.BuildTarget(3, 0, (uint)blockRamAddr + (uint)(dstAddr*8));
+            uint target = Port.BuildTarget(Port.TX, 0, (uint)blockRamAddr + (uint)(dstAddr*8));
             mIOPort.Write(target, length*2, mBlockRam, dstAddr*2);
         }
         public void SetArb() {
@@ -1378,19 +1378,19 @@ namespace Agilent.CommonBaseband.HWControl {
         }
         public void SetArb(IPort port) {
             if(mSymbolMapSize > 0)  {
-                port.Write(Port.BuildTarget(3, 0, symbolMapAddr),  mSymbolMapSize*2, mSymbolMap);
+                port.Write(Port.BuildTarget(Port.TX, 0, symbolMapAddr),  mSymbolMapSize*2, mSymbolMap);
             }
             if(mFieldCount > 0)  {
-                port.Write(Port.BuildTarget(3, 0, fieldParameterAddr),   mFieldCount, mField);
-                port.Write(Port.BuildTarget(3, 0, fieldLengthAddr),      mFieldCount, mFieldLength); // Field Length
-                port.Write(Port.BuildTarget(3, 0, fieldStartAddr),       mFieldCount, mFieldStartAddress); // Field Start Address
+                port.Write(Port.BuildTarget(Port.TX, 0, fieldParameterAddr),   mFieldCount, mField);
+                port.Write(Port.BuildTarget(Port.TX, 0, fieldLengthAddr),      mFieldCount, mFieldLength); // Field Length
+                port.Write(Port.BuildTarget(Port.TX, 0, fieldStartAddr),       mFieldCount, mFieldStartAddress); // Field Start Address
             }
             if(mSequenceCount > 0) {
-                port.Write(Port.BuildTarget(3, 0, sequenceAddr),         mSequenceCount, mSequence);
-                port.Write(Port.BuildTarget(3, 0, sequenceRepeatsAddr),  mSequenceCount, mSequenceRepeats);
+                port.Write(Port.BuildTarget(Port.TX, 0, sequenceAddr),         mSequenceCount, mSequence);
+                port.Write(Port.BuildTarget(Port.TX, 0, sequenceRepeatsAddr),  mSequenceCount, mSequenceRepeats);
             }
             if(mBlockRamCount > 0) {
-                port.Write(Port.BuildTarget(3, 0, blockRamAddr),         mBlockRamCount*2, mBlockRam);
+                port.Write(Port.BuildTarget(Port.TX, 0, blockRamAddr),         mBlockRamCount*2, mBlockRam);
             }
         }
         
@@ -1405,18 +1405,18 @@ namespace Agilent.CommonBaseband.HWControl {
             try {
                 pPort.BeginBuffering();
                 int data;
-                uint target = Port.BuildTarget(3, 0, 4); // window 3, block 0, control register
+                uint target = Port.BuildTarget(Port.TX, 0, 4); // window 3, block 0, control register
                 data = 0xFC002;
                 pPort.WriteRegister(target, data);  // force idle, hold resets
                 data &=  ~0x60000;
                 if(hwType == HardwareType.Scb) data &= ~0x8000;
 
                 pPort.WriteRegister(target, data);  // release feldspar and pll resets
-                pPort.WriteRegister(Port.BuildTarget(3, 0, 0x8104), 0xE1A6);  // Disable trigger for ilb status propagation
+                pPort.WriteRegister(Port.BuildTarget(Port.TX, 0, 0x8104), 0xE1A6);  // Disable trigger for ilb status propagation
                 if(hwType == HardwareType.Scb) {
-                    pPort.WriteRegister(Port.BuildTarget(3, 0, crfsBridgeAddr), 0x15000);      // Write CRFS bridge register to defaults
-                    pPort.WriteRegister(Port.BuildTarget(3, 0, crfsWriteAddr), 0x180);       // Write CRFS register (address 0x40, write data 0x00)
-                    pPort.WriteRegister(Port.BuildTarget(3, 0, crfsWriteAddr), 0x340);       // Write CRFS PLL register (address 0x00, write data 0x40)
+                    pPort.WriteRegister(Port.BuildTarget(Port.TX, 0, crfsBridgeAddr), 0x15000);      // Write CRFS bridge register to defaults
+                    pPort.WriteRegister(Port.BuildTarget(Port.TX, 0, crfsWriteAddr), 0x180);       // Write CRFS register (address 0x40, write data 0x00)
+                    pPort.WriteRegister(Port.BuildTarget(Port.TX, 0, crfsWriteAddr), 0x340);       // Write CRFS PLL register (address 0x00, write data 0x40)
                 }
 
                 pPort.Wait(1000);
@@ -1430,7 +1430,7 @@ namespace Agilent.CommonBaseband.HWControl {
                 pPort.WriteRegister(target, data);  // reset, FeldsparResetReg
                 data &= ~0x20000;
                 pPort.WriteRegister(target, data);  // remove reset
-                uint syncTarget = Port.BuildTarget(3, 0, syncControlAddr);
+                uint syncTarget = Port.BuildTarget(Port.TX, 0, syncControlAddr);
                 pPort.WriteRegister(syncTarget, 0x0080);
                 pPort.Wait(1);
                 pPort.WriteRegister(syncTarget, 0x0000);
@@ -1439,9 +1439,9 @@ namespace Agilent.CommonBaseband.HWControl {
                 pPort.WriteRegister(syncTarget, 0x0000);
                 // clear mux 
                 int[] muxData = new int[3];
-                pPort.Write(Port.BuildTarget(3, 0, 0x008), 3, muxData);
+                pPort.Write(Port.BuildTarget(Port.TX, 0, 0x008), 3, muxData);
                 // flush stream fifos
-                pPort.WriteRegister(Port.BuildTarget(3, 0, dmaCmdAddr), 0x70);  // write dma cmd[6:4]; 1<<stream + 3
+                pPort.WriteRegister(Port.BuildTarget(Port.TX, 0, dmaCmdAddr), 0x70);  // write dma cmd[6:4]; 1<<stream + 3
                 data |= 0x28;            // DramEn, SyncEn
                 pPort.WriteRegister(target, data);
                 data |= 0x00200000;            // flash reset assert
@@ -1449,11 +1449,11 @@ namespace Agilent.CommonBaseband.HWControl {
                 data &= ~0x00200000;            // flash reset deassert
                 pPort.WriteRegister(target, data);
                 
-                uint errorTarget = Port.BuildTarget(3, 0, 0x10C);
+                uint errorTarget = Port.BuildTarget(Port.TX, 0, 0x10C);
                 pPort.WriteRegister(errorTarget, 5);                
                 pPort.Wait(12); // wait for potential CRFS_BRIDGE error to occur
-                pPort.WriteRegister(Port.BuildTarget(3, 0, errorAddr), -1);     // clear errors
-                pPort.WriteRegister(Port.BuildTarget(3, 0, eventAddr), -1);     // clear events
+                pPort.WriteRegister(Port.BuildTarget(Port.TX, 0, errorAddr), -1);     // clear errors
+                pPort.WriteRegister(Port.BuildTarget(Port.TX, 0, eventAddr), -1);     // clear events
                 pPort.EndBuffering();
             }
             finally
@@ -1468,7 +1468,7 @@ namespace Agilent.CommonBaseband.HWControl {
             mMux.Apply(true);
             mCommand.Write(0x20);   // read spd
             int[] data = new int[32];
-            mIOPort.ReadFifo(Port.BuildTarget(3, 3, 0), 32, data, 0, 500, null);    // read in data from spd
+            mIOPort.ReadFifo(Port.BuildTarget(Port.TX, 3, 0), 32, data, 0, 500, null);    // read in data from spd
             mMux.Enable = TxMuxConnections.None;
             mMux.Apply(true);
             
