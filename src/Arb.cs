@@ -399,7 +399,7 @@ namespace Agilent.CommonBaseband.HWControl
 
         public void CopyTo(Array array, int arrayIndex)
         {
-            CopyTo((MemorySegment[])(array), arrayIndex);
+            CopyTo((MemorySegment[])array, arrayIndex);
         }
 
         public IEnumerator<MemorySegment> GetEnumerator()
@@ -586,8 +586,7 @@ namespace Agilent.CommonBaseband.HWControl
             else
             {
                 int[] data = new int[wordCount * 2];
-                int offset = 0;
-                ConvertData(arbData.Array, arbData.Offset, wordCount, data, offset, segment.DataFormat, segment.Raw);
+                ConvertData(arbData.Array, arbData.Offset, wordCount, data, 0, segment.DataFormat, segment.Raw);
                 m_txFpga.WriteBlockRam(address, new ArraySegment<int>(data));
             }
         }
@@ -742,7 +741,7 @@ namespace Agilent.CommonBaseband.HWControl
                     value.Size = dataFormat.Size;
                     value.DataSource = (TxFpga.DataSource)field.DataSource;
                     value.Marks = field.Marks;
-                    bool end = (field == sequence.FieldList[sequence.FieldList.Count - 1]) ? true : false;
+                    bool end = field == sequence.FieldList[sequence.FieldList.Count - 1];
                     value.End = end ? 1 : 0;
                     value.Constant = field.Constant ? 1 : 0;
                     value.DataMarkMask = field.DataMarkMask;

@@ -1370,7 +1370,7 @@ namespace Agilent.CommonBaseband.HWControl {
         }
         public void MoveBlockRam(int srcAddr, int dstAddr, int length) {
             System.Buffer.BlockCopy(mBlockRam, srcAddr*8, mBlockRam, dstAddr*8, length*8);
-            uint target = Port.BuildTarget(Port.TX, 0, (uint)blockRamAddr + (uint)(dstAddr*8));
+            uint target = Port.BuildTarget(Port.TX, 0, blockRamAddr + (uint)(dstAddr*8));
             mIOPort.Write(target, length*2, mBlockRam, dstAddr*2);
         }
         public void SetArb() {
@@ -1405,7 +1405,7 @@ namespace Agilent.CommonBaseband.HWControl {
             try {
                 pPort.BeginBuffering();
                 int data;
-                uint target = Port.BuildTarget(Port.TX, 0, 4); // window 3, block 0, control register
+                uint target = Port.BuildTarget(Port.TX, 0, controlAddr); // window 3, block 0, control register
                 data = 0xFC002;
                 pPort.WriteRegister(target, data);  // force idle, hold resets
                 data &=  ~0x60000;
@@ -1439,7 +1439,7 @@ namespace Agilent.CommonBaseband.HWControl {
                 pPort.WriteRegister(syncTarget, 0x0000);
                 // clear mux 
                 int[] muxData = new int[3];
-                pPort.Write(Port.BuildTarget(Port.TX, 0, 0x008), 3, muxData);
+                pPort.Write(Port.BuildTarget(Port.TX, 0, muxAddr), 3, muxData);
                 // flush stream fifos
                 pPort.WriteRegister(Port.BuildTarget(Port.TX, 0, dmaCmdAddr), 0x70);  // write dma cmd[6:4]; 1<<stream + 3
                 data |= 0x28;            // DramEn, SyncEn
