@@ -176,7 +176,7 @@ namespace Agilent.CommonBaseband.HWControl
         {
             MemorySize = memorySize;
             MinBlockSize = minBlockSize;
-            IsDram = (minBlockSize > 1) ? true : false;
+            IsDram = minBlockSize > 1;
             List = new List<MemorySegment>();
             AdjacentList = new LinkedList<MemoryBlock>();
             FreeList = new LinkedList<MemoryBlock>();
