@@ -32,13 +32,13 @@ namespace Agilent.CommonBaseband.HWControl
 
         public void GetTimeCoef(double[] coef)
         {
-            int num = (this.m_Mode == Filter.FilterModes.Real) ? 1 : 2;
-            int num2 = this.m_TapCount * num;
-            Array.Copy(this.m_Coef, coef, num2);
-            int count = coef.Length - num2;
+            int valuesPerTap = (this.m_Mode == Filter.FilterModes.Real) ? 1 : 2;
+            int length = this.m_TapCount * valuesPerTap;
+            Array.Copy(this.m_Coef, coef, length);
+            int count = coef.Length - length;
             if (count > 0)
             {
-                Array.Clear(coef, num2, count);
+                Array.Clear(coef, length, count);
             }
         }
 

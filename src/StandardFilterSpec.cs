@@ -14,16 +14,16 @@ namespace Agilent.CommonBaseband.HWControl
 
         private void GenerateFilter(double[] coef, int tapCount)
         {
-            double[] numArray = new double[] { 1.0, 1.4587552905800001, 0.54308718400000005, 0.088167184980000002, 0.0039025280600000001 };
-            double num2 = 1.0 / (this.m_Bandwidth * tapCount);
+            double[] weights = new double[] { 1.0, 1.45875529058, 0.543087184, 0.08816718498, 0.00390252806 };
+            double binScale = 1.0 / (this.m_Bandwidth * tapCount);
             switch (this.m_Shape)
             {
                 case Filter.FilterShapes.RaisedCosine:
                 case Filter.FilterShapes.RootCosine:
                     for (int m = 0; m <= tapCount; m++)
                     {
-                        double num4 = ((m * num2) - 1.0) / this.m_Alpha;
-                        coef[m * 2] = (num4 < -1.0) ? 1.0 : ((num4 > 1.0) ? 0.0 : (0.5 * (1.0 - Math.Sin((1.5707963267948966 * num4)))));
+                        double x = ((m * binScale) - 1.0) / this.m_Alpha;
+                        coef[m * 2] = (x < -1.0) ? 1.0 : ((x > 1.0) ? 0.0 : (0.5 * (1.0 - Math.Sin((Math.PI / 2 * x)))));
                     }
                     break;
 
@@ -31,23 +31,23 @@ namespace Agilent.CommonBaseband.HWControl
                 case Filter.FilterShapes.RootNyquist:
                     for (int m = 0; m <= tapCount; m++)
                     {
-                        double num4 = ((m * num2) - 1.0) / this.m_Alpha;
-                        if (num4 < -1.0)
+                        double x = ((m * binScale) - 1.0) / this.m_Alpha;
+                        if (x < -1.0)
                         {
                             coef[m * 2] = 1.0;
                         }
-                        else if (num4 > 1.0)
+                        else if (x > 1.0)
                         {
                             coef[m * 2] = 0.0;
                         }
                         else
                         {
-                            double num5 = 1.0 - num4;
+                            double response = 1.0 - x;
                             for (int i = 1; i < 5; i++)
                             {
-                                num5 -= (numArray[i] * Math.Sin(((i * 3.1415926535897931) * num4))) / (i * 3.1415926535897931);
+                                response -= (weights[i] * Math.Sin(((i * Math.PI) * x))) / (i * Math.PI);
                             }
-                            coef[m * 2] = num5 / 2.0;
+                            coef[m * 2] = response / 2.0;
                         }
                     }
                     break;
@@ -55,8 +55,8 @@ namespace Agilent.CommonBaseband.HWControl
                 case Filter.FilterShapes.Gaussian:
                     for (int m = 0; m <= tapCount; m++)
                     {
-                        double num4 = m * num2;
-                        coef[m * 2] = Math.Exp(-(num4 * num4 * Math.Log(Math.Sqrt(2.0))));
+                        double x = m * binScale;
+                        coef[m * 2] = Math.Exp(-(x * x * Math.Log(Math.Sqrt(2.0))));
                     }
                     break;
             }
@@ -64,10 +64,10 @@ namespace Agilent.CommonBaseband.HWControl
             {
                 for (int m = 0; m <= tapCount; m++)
                 {
-                    int num6 = m * 2;
-                    if ((coef[num6] != 0.0) && (coef[num6] != 1.0))
+                    int index = m * 2;
+                    if ((coef[index] != 0.0) && (coef[index] != 1.0))
                     {
-                        coef[num6] = Math.Sqrt(coef[num6]);
+                        coef[index] = Math.Sqrt(coef[index]);
                     }
                 }
             }
@@ -80,8 +80,8 @@ namespace Agilent.CommonBaseband.HWControl
                 this.m_Delay = this.m_TapCount - 1;
             }
             DspLib.Dsp.ApplyPhaseRamp(coef, tapCount, this.m_Delay);
-            int num7 = 1 - (2 * (((int)Math.Round(this.m_Delay)) & 1));
-            coef[tapCount * 2] *= num7;
+            int sign = 1 - (2 * (((int)Math.Round(this.m_Delay)) & 1));
+            coef[tapCount * 2] *= sign;
         }
 
         public void GetFreqCoef(double[] coef, int size)
@@ -92,9 +92,9 @@ namespace Agilent.CommonBaseband.HWControl
                 for (int i = 1; i < size; i++)
                 {
                     int index = 2 * (size - i);
-                    int num3 = 2 * (size + i);
-                    coef[num3++] = coef[index++];
-                    coef[num3] = -coef[index];
+                    int mirror = 2 * (size + i);
+                    coef[mirror++] = coef[index++];
+                    coef[mirror] = -coef[index];
                 }
             }
         }
@@ -102,17 +102,17 @@ namespace Agilent.CommonBaseband.HWControl
         public void GetTimeCoef(double[] coef)
         {
             int tapCount = Filter.RoundUpToPower2(this.m_TapCount);
-            int num2 = 2 * (tapCount + 1);
-            double[] coef2 = ((coef.Length < num2) || (this.m_Mode == Filter.FilterModes.Complex)) ? new double[num2] : coef;
+            int length = 2 * (tapCount + 1);
+            double[] coef2 = ((coef.Length < length) || (this.m_Mode == Filter.FilterModes.Complex)) ? new double[length] : coef;
             this.GenerateFilter(coef2, tapCount);
             coef2[1] = coef2[tapCount * 2];
             DspLib.Dsp.FftReal(coef2, tapCount * 2, -1);
-            double num3 = 1.0 / ((double)tapCount);
+            double scale = 1.0 / tapCount;
             if (this.m_Mode == Filter.FilterModes.Real)
             {
                 for (int i = 0; i < this.m_TapCount; i++)
                 {
-                    coef[i] = coef2[i] * num3;
+                    coef[i] = coef2[i] * scale;
                 }
             }
             else
@@ -120,13 +120,12 @@ namespace Agilent.CommonBaseband.HWControl
                 for (int i = 0; i < this.m_TapCount; i++)
                 {
                     int index = i * 2;
-                    int num6 = index + 1;
-                    coef[index] = coef2[i] * num3;
-                    coef[num6] = 0.0;
+                    coef[index] = coef2[i] * scale;
+                    coef[index + 1] = 0.0;
                 }
             }
-            int num7 = (this.m_Mode == Filter.FilterModes.Real) ? 1 : 2;
-            int offset = this.m_TapCount * num7;
+            int valuesPerTap = (this.m_Mode == Filter.FilterModes.Real) ? 1 : 2;
+            int offset = this.m_TapCount * valuesPerTap;
             int count = coef.Length - offset;
             if (count > 0)
             {

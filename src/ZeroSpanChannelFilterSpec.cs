@@ -96,13 +96,12 @@ namespace Agilent.CommonBaseband.HWControl
 
         public void GetTimeCoef(double[] coef)
         {
-            int num = 1;
-            int num2 = m_Coef.Length * num;
-            Array.Copy(m_Coef, coef, num2);
-            int count = coef.Length - num2;
+            int length = m_Coef.Length;
+            Array.Copy(m_Coef, coef, length);
+            int count = coef.Length - length;
             if (count > 0)
             {
-                Array.Clear(coef, num2, count);
+                Array.Clear(coef, length, count);
             }
         }
     }
