@@ -863,7 +863,7 @@ namespace Agilent.CommonBaseband.HWControl
             {
                 Array.Clear(this.m_Resp, 0, 2 * (this.m_TapCount + 1));
             }
-            double step = ((double) this.m_OverSample) / (this.m_Bandwidth * this.m_TapCount);
+            double step = this.m_OverSample / (this.m_Bandwidth * this.m_TapCount);
             switch (this.m_Shape)
             {
                 case FilterShapes.RaisedCosine:
@@ -872,7 +872,7 @@ namespace Agilent.CommonBaseband.HWControl
                     for (int j = 0; j <= this.m_TapCount; j++)
                     {
                         double x = ((j * step) - 1.0) / this.m_Alpha;
-                        this.m_Resp[j * 2] = (x < -1.0) ? 1.0 : ((x > 1.0) ? 0.0 : (0.5 * (1.0 - Math.Sin(1.5707963267948966 * x))));
+                        this.m_Resp[j * 2] = (x < -1.0) ? 1.0 : ((x > 1.0) ? 0.0 : (0.5 * (1.0 - Math.Sin(Math.PI / 2 * x))));
                     }
                     break;
                 }
@@ -895,7 +895,7 @@ namespace Agilent.CommonBaseband.HWControl
                         double sum = 1.0 - x;
                         for (int m = 1; m < 5; m++)
                         {
-                            sum -= (weights[m] * Math.Sin((m * 3.1415926535897931) * x)) / (m * 3.1415926535897931);
+                            sum -= (weights[m] * Math.Sin((m * Math.PI) * x)) / (m * Math.PI);
                         }
                         this.m_Resp[k * 2] = sum / 2.0;
                     }
@@ -1008,7 +1008,7 @@ namespace Agilent.CommonBaseband.HWControl
             int sign = 1 - (2 * (((int) Math.Round(this.m_Delay)) & 1));
             this.m_Resp[1] = sign * this.m_Resp[this.m_TapCount * 2];
             Dsp.FftReal(this.m_Resp, this.m_TapCount * 2, -1);
-            scale /= (double) this.m_TapCount;
+            scale /= this.m_TapCount;
             Array.Clear(this.m_Resp, this.m_TapCount, this.m_TapCount);
             int fftSize = this.m_TapCount * 2;
             if (this.ShareMode == FilterShareModes.Alternating)
