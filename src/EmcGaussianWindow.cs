@@ -26,36 +26,36 @@ namespace Agilent.CommonBaseband.HWControl {
 
                 double alpha = this.DetermineRBWCoefficient(gaussianOnly);
                 double y = 0.0;
-                double num6 = 0.0;
-                double d = double.MinValue;
-                double num8 = 0.0;
+                double cosineTaper = 0.0;
+                double peak = double.MinValue;
+                double tap = 0.0;
                 idx = 1;
                 while (idx <= windowLength)
                 {
                     y = idx - (windowLength / 2) - 0.5;
-                    num6 = Math.Cos((Math.PI * y) / windowLength);
-                    num8 = Math.Exp(-(((S * S) / (alpha * alpha)) * (y * y))) * num6;
-                    if (num8 > d)
+                    cosineTaper = Math.Cos((Math.PI * y) / windowLength);
+                    tap = Math.Exp(-(((S * S) / (alpha * alpha)) * (y * y))) * cosineTaper;
+                    if (tap > peak)
                     {
-                        d = num8;
+                        peak = tap;
                     }
-                    this.m_RawWindowTaps[idx - 1] = num8;
+                    this.m_RawWindowTaps[idx - 1] = tap;
                     idx++;
                 }
-                double num9 = 0.0;
-                double num10 = 0.0;
+                double tapSum = 0.0;
+                double tapSquareSum = 0.0;
                 idx = 1;
                 while (idx <= windowLength)
                 {
-                    this.m_WindowTaps[idx - 1] = (int)Math.Round((Math.Pow(2.0, 17.0) - 1.0) * this.m_RawWindowTaps[idx - 1] / d, MidpointRounding.AwayFromZero);
-                    num9 += this.m_WindowTaps[idx - 1];
-                    num10 += (double)this.m_WindowTaps[idx - 1] * (double)this.m_WindowTaps[idx - 1];
+                    this.m_WindowTaps[idx - 1] = (int)Math.Round((Math.Pow(2.0, 17.0) - 1.0) * this.m_RawWindowTaps[idx - 1] / peak, MidpointRounding.AwayFromZero);
+                    tapSum += this.m_WindowTaps[idx - 1];
+                    tapSquareSum += (double)this.m_WindowTaps[idx - 1] * (double)this.m_WindowTaps[idx - 1];
                     idx++;
                 }
 
                 this.NeedsApply = true;
-                this.m_STFFTGain = num9 / (Math.Pow(2.0, 17.0) * windowLength);
-                this.m_windowArea = (windowLength * num10) / (num9 * num9);
+                this.m_STFFTGain = tapSum / (Math.Pow(2.0, 17.0) * windowLength);
+                this.m_windowArea = (windowLength * tapSquareSum) / (tapSum * tapSum);
             }
         }
     }

@@ -29,75 +29,74 @@ namespace Agilent.CommonBaseband.HWControl {
                 this.m_OverlapFactor = overlapFactor;
                 this.m_RBW = rbw;
                 this.NeedsApply = true;
-                int num = 1;
-                double num2 = (double)binsPerRBW;
-                double num3 = 0.0;
-                double d = double.MinValue;
-                double x = ((double)fftSize) / ((double)this.m_OverlapFactor);
-                int num6 = 0;
-                int num7 = 0;
-                int num8 = 0;
+                int idx = 1;
+                double taperStep = 0.0;
+                double peak = double.MinValue;
+                double x = ((double)fftSize) / this.m_OverlapFactor;
+                int zeroLength = 0;
+                int flatLength = 0;
+                int taperLength = 0;
                 x = 25.6;
-                double num9 = this.DetermineRBWCoefficient(false);
-                num7 = (int)Math.Round((double)((0.5 * windowLength) / x), MidpointRounding.AwayFromZero);
-                num6 = (int)Math.Round((double)((0.5 * windowLength) * (1.0 - (2.0 / num2))), MidpointRounding.AwayFromZero);
-                num8 = (int)(((0.5 * windowLength) - num7) - num6);
-                if (num6 > 0)
+                double order = this.DetermineRBWCoefficient(false);
+                flatLength = (int)Math.Round((0.5 * windowLength) / x, MidpointRounding.AwayFromZero);
+                zeroLength = (int)Math.Round((0.5 * windowLength) * (1.0 - (2.0 / binsPerRBW)), MidpointRounding.AwayFromZero);
+                taperLength = (int)(((0.5 * windowLength) - flatLength) - zeroLength);
+                if (zeroLength > 0)
                 {
-                    num = 1;
-                    while (num <= num6)
+                    idx = 1;
+                    while (idx <= zeroLength)
                     {
-                        this.m_RawWindowTaps[num - 1] = 0.0;
-                        this.m_RawWindowTaps[windowLength - num] = this.m_RawWindowTaps[num - 1];
-                        num++;
+                        this.m_RawWindowTaps[idx - 1] = 0.0;
+                        this.m_RawWindowTaps[windowLength - idx] = this.m_RawWindowTaps[idx - 1];
+                        idx++;
                     }
                 }
-                num3 = 0.0;
-                num = num6 + 1;
-                while (num <= (num6 + num8))
+                taperStep = 0.0;
+                idx = zeroLength + 1;
+                while (idx <= (zeroLength + taperLength))
                 {
-                    this.m_RawWindowTaps[num - 1] = Math.Pow((double)(0.5 - (0.5 * Math.Cos((Math.PI * num3) / ((double)num8)))), num9);
-                    this.m_RawWindowTaps[windowLength - num] = this.m_RawWindowTaps[num - 1];
-                    if (this.m_RawWindowTaps[num - 1] > d)
+                    this.m_RawWindowTaps[idx - 1] = Math.Pow(0.5 - (0.5 * Math.Cos((Math.PI * taperStep) / taperLength)), order);
+                    this.m_RawWindowTaps[windowLength - idx] = this.m_RawWindowTaps[idx - 1];
+                    if (this.m_RawWindowTaps[idx - 1] > peak)
                     {
-                        d = this.m_RawWindowTaps[num - 1];
+                        peak = this.m_RawWindowTaps[idx - 1];
                     }
-                    num3 += 1.0;
-                    num++;
+                    taperStep += 1.0;
+                    idx++;
                 }
-                num = (num6 + num8) + 1;
-                while (num <= (windowLength * 0.5))
+                idx = (zeroLength + taperLength) + 1;
+                while (idx <= (windowLength * 0.5))
                 {
-                    this.m_RawWindowTaps[num - 1] = 1.0;
-                    this.m_RawWindowTaps[windowLength - num] = this.m_RawWindowTaps[num - 1];
-                    if (this.m_RawWindowTaps[num - 1] > d)
+                    this.m_RawWindowTaps[idx - 1] = 1.0;
+                    this.m_RawWindowTaps[windowLength - idx] = this.m_RawWindowTaps[idx - 1];
+                    if (this.m_RawWindowTaps[idx - 1] > peak)
                     {
-                        d = this.m_RawWindowTaps[num - 1];
+                        peak = this.m_RawWindowTaps[idx - 1];
                     }
-                    num++;
+                    idx++;
                 }
-                double num10 = 0.0;
-                for (num = 1; num <= windowLength; num++)
+                double tapSum = 0.0;
+                for (idx = 1; idx <= windowLength; idx++)
                 {
-                    this.m_WindowTaps[num - 1] = (int)Math.Round((Math.Pow(2.0, 17.0) - 1.0) * this.m_RawWindowTaps[num - 1] / d, MidpointRounding.AwayFromZero);
-                    num10 += this.m_WindowTaps[num - 1];
+                    this.m_WindowTaps[idx - 1] = (int)Math.Round((Math.Pow(2.0, 17.0) - 1.0) * this.m_RawWindowTaps[idx - 1] / peak, MidpointRounding.AwayFromZero);
+                    tapSum += this.m_WindowTaps[idx - 1];
                 }
                 this.NeedsApply = true;
-                this.m_STFFTGain = num10 / (Math.Pow(2.0, 17.0) * windowLength);
+                this.m_STFFTGain = tapSum / (Math.Pow(2.0, 17.0) * windowLength);
             }
         }
 
         private bool isCISPRRBW(double rbw)
         {
-            bool flag = false;
+            bool found = false;
             for (int i = 0; i < this.m_CISPRRBWs.Length; i++)
             {
                 if (rbw == this.m_CISPRRBWs[i])
                 {
-                    flag = true;
+                    found = true;
                 }
             }
-            return flag;
+            return found;
         }
     }
 }
