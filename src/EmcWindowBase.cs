@@ -77,7 +77,7 @@ namespace Agilent.CommonBaseband.HWControl {
         {
             get
             {
-                return (double)this.m_BinsPerRBW;
+                return this.m_BinsPerRBW;
             }
         }
 
