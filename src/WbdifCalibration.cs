@@ -27,7 +27,7 @@ namespace Agilent.CommonBaseband.HWControl
 			N = 13;
 			N0 = -3;
 			IfFreqShift = 40.0;
-			AdjFreqShift = ((double)fs / 1024);
+			AdjFreqShift = fs / 1024;
 		    centerFrequency = (1.5) * fs;
 			adcSampleRate = 400e6;
 			trigSource = ReceiverChannel.TriggerSources.StepCal;
