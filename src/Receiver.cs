@@ -4192,18 +4192,18 @@ namespace Agilent.CommonBaseband.HWControl
     public void TriggerArm(int channels)
     {
       int armCommand = 0;
-      ReceiverChannel.TriggerSources tsChan0;
-      SyncScopes lssf = m_appliedSettings.SyncScope;
+      ReceiverChannel.TriggerSources triggerSource;
+      SyncScopes syncScope = m_appliedSettings.SyncScope;
       bool newTrig = m_RxFpga.HaveCapability(RxFpga.Capability.NewTriggerDefs);
       if ((channels & 1) != 0)
       {
-        tsChan0 = m_appliedSettings.Channels[0].TriggerSource;
-        armCommand |= ((MeasBlockTrigger(lssf, tsChan0) || newTrig) ? (int)RxFpga.CommandValues.DSP_TRIG_M0_ARM : (int)RxFpga.CommandValues.DSP_TRIG_GLOBAL);
+        triggerSource = m_appliedSettings.Channels[0].TriggerSource;
+        armCommand |= ((MeasBlockTrigger(syncScope, triggerSource) || newTrig) ? (int)RxFpga.CommandValues.DSP_TRIG_M0_ARM : (int)RxFpga.CommandValues.DSP_TRIG_GLOBAL);
       }
       if ((channels & 2) != 0)
       {
-        tsChan0 = m_appliedSettings.Channels[1].TriggerSource;
-        armCommand |= ((MeasBlockTrigger(lssf, tsChan0) || newTrig) ? (int)RxFpga.CommandValues.DSP_TRIG_M1_ARM : (int)RxFpga.CommandValues.DSP_TRIG_GLOBAL);
+        triggerSource = m_appliedSettings.Channels[1].TriggerSource;
+        armCommand |= ((MeasBlockTrigger(syncScope, triggerSource) || newTrig) ? (int)RxFpga.CommandValues.DSP_TRIG_M1_ARM : (int)RxFpga.CommandValues.DSP_TRIG_GLOBAL);
       }
       m_pPort.Mutex.WaitOne();
       try
