@@ -377,10 +377,10 @@ namespace Agilent.CommonBaseband.HWControl {
       if (m_mode == Modes.Real || m_mode == Modes.DualReal) {
         double[] res = new double[freqResolution + 2];
         GetResponseA(ref res, freqResolution);
-        int fmax = Math.Min((freqResolution >> 1) + 1, re.Length);
+        int fmax = (freqResolution >> 1) + 1;
         if (re != null) {
           int ix1 = 0, ix2 = 0;
-          while (ix1 < fmax) {
+          while (ix1 < fmax && ix1 < re.Length) {
             re[ix1] = res[ix2];
             ++ix1;
             ix2 += 2;
@@ -388,7 +388,7 @@ namespace Agilent.CommonBaseband.HWControl {
         }
         if (im != null) {
           int ix1 = 0, ix2 = 1;
-          while (ix1 < fmax) {
+          while (ix1 < fmax && ix1 < im.Length) {
             im[ix1] = res[ix2];
             ++ix1;
             ix2 += 2;
@@ -397,10 +397,10 @@ namespace Agilent.CommonBaseband.HWControl {
       } else {
         double[] res = new double[2 * freqResolution];
         GetResponseA(ref res, freqResolution);
-        int fmax = Math.Min(freqResolution, re.Length);
+        int fmax = freqResolution;
         if (re != null) {
           int ix1 = 0, ix2 = 0;
-          while (ix1 < fmax) {
+          while (ix1 < fmax && ix1 < re.Length) {
             re[ix1] = res[ix2];
             ++ix1;
             ix2 += 2;
@@ -408,7 +408,7 @@ namespace Agilent.CommonBaseband.HWControl {
         }
         if (im != null) {
           int ix1 = 0, ix2 = 1;
-          while (ix1 < fmax) {
+          while (ix1 < fmax && ix1 < im.Length) {
             im[ix1] = res[ix2];
             ++ix1;
             ix2 += 2;
@@ -481,10 +481,10 @@ namespace Agilent.CommonBaseband.HWControl {
       if (m_mode == Modes.Real || m_mode == Modes.DualReal) {
         double[] res = new double[freqResolution + 2];
         GetResponseB(ref res, freqResolution);
-        int fmax = Math.Min((freqResolution >> 1) + 1, re.Length);
+        int fmax = (freqResolution >> 1) + 1;
         if (re != null) {
           int ix1 = 0, ix2 = 0;
-          while (ix1 < fmax) {
+          while (ix1 < fmax && ix1 < re.Length) {
             re[ix1] = res[ix2];
             ++ix1;
             ix2 += 2;
@@ -492,7 +492,7 @@ namespace Agilent.CommonBaseband.HWControl {
         }
         if (im != null) {
           int ix1 = 0, ix2 = 1;
-          while (ix1 < fmax) {
+          while (ix1 < fmax && ix1 < im.Length) {
             im[ix1] = res[ix2];
             ++ix1;
             ix2 += 2;
@@ -501,10 +501,10 @@ namespace Agilent.CommonBaseband.HWControl {
       } else {
         double[] res = new double[2 * freqResolution];
         GetResponseB(ref res, freqResolution);
-        int fmax = Math.Min(freqResolution, re.Length);
+        int fmax = freqResolution;
         if (re != null) {
           int ix1 = 0, ix2 = 0;
-          while (ix1 < fmax) {
+          while (ix1 < fmax && ix1 < re.Length) {
             re[ix1] = res[ix2];
             ++ix1;
             ix2 += 2;
@@ -512,7 +512,7 @@ namespace Agilent.CommonBaseband.HWControl {
         }
         if (im != null) {
           int ix1 = 0, ix2 = 1;
-          while (ix1 < fmax) {
+          while (ix1 < fmax && ix1 < im.Length) {
             im[ix1] = res[ix2];
             ++ix1;
             ix2 += 2;
