@@ -134,7 +134,8 @@ namespace Agilent.CommonBaseband.HWControl
 
                     int newSize = (int)((value + SamplesPerWord - 1) / SamplesPerWord);
                     newSize = (newSize + SegmentList.MinBlockSize - 1) & ~(SegmentList.MinBlockSize - 1);
-                    SegmentList.ResizeBlock(Block, newSize);
+                    if (newSize != Block.Size)
+                        SegmentList.ResizeBlock(Block, newSize);
                 }
                 m_Length = value; 
             } 
@@ -183,8 +184,8 @@ namespace Agilent.CommonBaseband.HWControl
             InitializeLists();
         }
 
-        public MemorySegment this[int index] { get { return List[index]; } set { List[index] = value; } }
-        object System.Collections.IList.this[int index] { get { return this.List[index]; } set { List[index] = (MemorySegment)(value); } } 
+        public MemorySegment this[int index] { get { return List[index]; } set { RemoveAt(index); Insert(index, value); } }
+        object System.Collections.IList.this[int index] { get { return this.List[index]; } set { this[index] = (MemorySegment)(value); } } 
         public int Count { get { return List.Count; } }
         public int FreeSpace
         {
@@ -233,6 +234,13 @@ namespace Agilent.CommonBaseband.HWControl
             int address = block.Address + newSize;
             int size = block.Size - newSize;
             MemoryBlock freeBlock = new MemoryBlock(address, size);
+            LinkedListNode<MemoryBlock> nextNode = block.AdjacentListNode.Next;
+            if (nextNode != null && nextNode.Value.InUse == false)
+            {
+                FreeList.Remove(nextNode.Value.FreeListNode);
+                AdjacentList.Remove(nextNode);
+                freeBlock.Size += nextNode.Value.Size;
+            }
             AdjacentList.AddAfter(block.AdjacentListNode, freeBlock.AdjacentListNode);
             ReturnFreeBlock(freeBlock);
             block.Size = newSize;
@@ -613,8 +621,8 @@ namespace Agilent.CommonBaseband.HWControl
 
             if (raw)
             {
-                int byteLength = Math.Min(length * 8, Buffer.ByteLength(srcArray));
                 int elementSize = Buffer.ByteLength(srcArray) / srcArray.Length;
+                int byteLength = Math.Min(length * 8, Buffer.ByteLength(srcArray) - srcOffset * elementSize);
                 Buffer.BlockCopy(srcArray, srcOffset * elementSize, dest, offset * 8, byteLength);   
             }
             else
@@ -627,7 +635,7 @@ namespace Agilent.CommonBaseband.HWControl
                     int elementSize = Buffer.ByteLength(srcArray) / srcArray.Length;
                     if (elementSize == numOfBytes)
                     {
-                        int byteLength = Math.Min(length * 8, Buffer.ByteLength(srcArray));
+                        int byteLength = Math.Min(length * 8, Buffer.ByteLength(srcArray) - srcOffset * elementSize);
                         Buffer.BlockCopy(srcArray, srcOffset * elementSize, dest, offset * 8, byteLength);
                     }
                     else
