@@ -386,6 +386,7 @@ namespace Agilent.CommonBaseband.DspLib
             if (Degree == 0)
             {
                 Complex[] v = new Complex[1];
+                v[0] = new Complex(Coef[0], 0);
                 return v;
             }
             int lim = Coef.Length, i, j;
