@@ -41,22 +41,22 @@ namespace Agilent.CommonBaseband.HWControl {
             foreach (DictionaryEntry entry in this.Source.Attributes)
             {
                 int length;
-                if (((string)entry.Key == "readLogLength") && int.TryParse((string)entry.Value, out length))
+                if (string.Equals((string)entry.Key, "readLogLength", StringComparison.OrdinalIgnoreCase) && int.TryParse((string)entry.Value, out length))
                 {
                     this.ReadLogLength = length;
                     continue;
                 }
-                if (((string)entry.Key == "readFifoLogLength") && int.TryParse((string)entry.Value, out length))
+                if (string.Equals((string)entry.Key, "readFifoLogLength", StringComparison.OrdinalIgnoreCase) && int.TryParse((string)entry.Value, out length))
                 {
                     this.ReadFifoLogLength = length;
                     continue;
                 }
-                if (((string)entry.Key == "writeLogLength") && int.TryParse((string)entry.Value, out length))
+                if (string.Equals((string)entry.Key, "writeLogLength", StringComparison.OrdinalIgnoreCase) && int.TryParse((string)entry.Value, out length))
                 {
                     this.WriteLogLength = length;
                     continue;
                 }
-                if (((string)entry.Key == "writeFifoLogLength") && int.TryParse((string)entry.Value, out length))
+                if (string.Equals((string)entry.Key, "writeFifoLogLength", StringComparison.OrdinalIgnoreCase) && int.TryParse((string)entry.Value, out length))
                 {
                     this.WriteFifoLogLength = length;
                 }
