@@ -66,8 +66,8 @@ namespace Agilent.CommonBaseband.HWControl
                 if (value != m_value.im)
                 {
                     m_value.im = value;
+                    Dirty = true;
                 }
-                Dirty = true;
             }
         }
     }
@@ -643,8 +643,8 @@ namespace Agilent.CommonBaseband.HWControl
                     {
                         m_Driver.CancelIO();
                     }
+                    m_Driver.EndReadFifo(&ovl);
                 }
-                m_Driver.EndReadFifo(&ovl);
                 if (completeResult == 1)
                 {
                     throw new AbortException();
