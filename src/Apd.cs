@@ -28,6 +28,15 @@ namespace Agilent.CommonBaseband.HWControl
 			m_ApdRunning = false;
 		}
 
+		public void Reset()
+		{
+			m_Initialized = false;
+			m_Available = false;
+			m_FeldsparOffsetOutA = 0;
+			m_IShift = 0;
+			m_ApdRunning = false;
+		}
+
 		public Boolean Initialized
 		{
 			set { m_Initialized = value; }

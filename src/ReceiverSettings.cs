@@ -317,7 +317,7 @@ namespace Agilent.CommonBaseband.HWControl
 
         #region Public Methods
 
-        /// <summary>Performs shallow copy; references to array objects are copied 
+        /// <summary>Performs shallow copy, with copies of the channels, trigger output, RTSA, APD and segmented capture settings; references to array objects are copied 
         /// and the array is listed only once.</summary>
         /// <returns>Copy of this object.</returns>
         public object Clone()
@@ -326,6 +326,10 @@ namespace Agilent.CommonBaseband.HWControl
             copy.m_Channels = new ReceiverChannel[2];
             copy.m_Channels[0] = (ReceiverChannel)m_Channels[0].Clone();
             copy.m_Channels[1] = (ReceiverChannel)m_Channels[1].Clone();
+            copy.m_TriggerOutput = (ReceiverTriggerOutput)m_TriggerOutput.Clone();
+            copy.m_RTSA = (RTSA)m_RTSA.Clone();
+            copy.m_Apd = (Apd)m_Apd.Clone();
+            copy.m_SegmentedCapture = (SegmentedCapture)m_SegmentedCapture.Clone();
             return copy;
         }
 
@@ -373,6 +377,7 @@ namespace Agilent.CommonBaseband.HWControl
             m_calFilterAutoScaling = false;
             m_RTSA.Reset();
             m_EMC.Reset();
+            m_Apd.Reset();
             m_SegmentedCapture.Reset();
         }
 
