@@ -556,7 +556,7 @@ namespace Agilent.CommonBaseband.HWControl
             node.AppendChild(Utility.CreateSettingElement(xmlDoc, "DisplayMultiplier", m_DisplayMultiplier.ToString()));
             node.AppendChild(Utility.CreateSettingElement(xmlDoc, "DisplayOffset", m_DisplayOffset.ToString()));
             node.AppendChild(Utility.CreateSettingElement(xmlDoc, "Window", m_Window.ToString()));
-            node.AppendChild(Utility.CreateSettingElement(xmlDoc, "Windows", m_Windows.ToString()));
+            node.AppendChild(Utility.CreateSettingElement(xmlDoc, "Windows", string.Join(",", Array.ConvertAll(m_Windows, window => window.CurrentLength.ToString()))));
             node.AppendChild(Utility.CreateSettingElement(xmlDoc, "OverlapEnabled", m_OverlapEnabled.ToString()));
             node.AppendChild(Utility.CreateSettingElement(xmlDoc, "OverlapPoints", m_OverlapPoints.ToString()));
             node.AppendChild(Utility.CreateSettingElement(xmlDoc, "LinearMode", m_LinearMode.ToString()));

@@ -3604,7 +3604,7 @@ namespace Agilent.CommonBaseband.HWControl
 					if (m_Taps != null)
 					{
 						foreach(int tap in m_Taps)
-							ioPort.WriteRegister(this.target, tap);
+							port.WriteRegister(this.target, tap);
 					}
 					this.dirty = false;
 				}
