@@ -115,30 +115,36 @@ namespace Agilent.CommonBaseband.HWControl
 			}
 
 			TxMuxConnections muxConn = this.SetMuxForFlashAccess();
+			try
+			{
 
-			this.BeginOperation(numElem64, address >> 3, TxFpga.FlashOpCode.Read);
-			this.m_source.IOPort.ReadFifo(Port.BuildTarget(Port.TX, 3u, 0), (int)numElem64 * 2, writeBuff, fifoOffset, msTimeout, null);
-			bool retVal = EndOperation();
-			if (retVal) {
-				if (useBuff){
-					System.Buffer.BlockCopy(writeBuff, (int)firstOffset, buffer.Array, (int)offset, (int)readByteLength);
-				}
-				else if (endOffset != 0)
-				{
-					//we must handle the last block manualy
-					int[] tmpWriteBuf = new int[2];
-					uint tmpFlashAddress = (address >> 3) + numElem64;
+				this.BeginOperation(numElem64, address >> 3, TxFpga.FlashOpCode.Read);
+				this.m_source.IOPort.ReadFifo(Port.BuildTarget(Port.TX, 3u, 0), (int)numElem64 * 2, writeBuff, fifoOffset, msTimeout, null);
+				bool retVal = EndOperation();
+				if (retVal) {
+					if (useBuff){
+						System.Buffer.BlockCopy(writeBuff, (int)firstOffset, buffer.Array, (int)offset, (int)readByteLength);
+					}
+					else if (endOffset != 0)
+					{
+						//we must handle the last block manualy
+						int[] tmpWriteBuf = new int[2];
+						uint tmpFlashAddress = (address >> 3) + numElem64;
 
-					this.BeginOperation(1, tmpFlashAddress, TxFpga.FlashOpCode.Read);
-					this.m_source.IOPort.ReadFifo(Port.BuildTarget(Port.TX, 3u, 0), 2, tmpWriteBuf, 0);
-					retVal = EndOperation();
-					if (retVal) {
-						offset = offset + readByteLength - endOffset;
-						System.Buffer.BlockCopy(tmpWriteBuf, 0, buffer.Array, (int)offset, (int)endOffset);					}
+						this.BeginOperation(1, tmpFlashAddress, TxFpga.FlashOpCode.Read);
+						this.m_source.IOPort.ReadFifo(Port.BuildTarget(Port.TX, 3u, 0), 2, tmpWriteBuf, 0);
+						retVal = EndOperation();
+						if (retVal) {
+							offset = offset + readByteLength - endOffset;
+							System.Buffer.BlockCopy(tmpWriteBuf, 0, buffer.Array, (int)offset, (int)endOffset);					}
+					}
 				}
+				return retVal;
 			}
-			this.RestoreMux(muxConn);
-			return retVal;
+			finally
+			{
+				this.RestoreMux(muxConn);
+			}
 		}
 
 		public void Reset()
@@ -181,44 +187,50 @@ namespace Agilent.CommonBaseband.HWControl
 
 			bool retVal = true;
 			TxMuxConnections muxConn = this.SetMuxForFlashAccess();
-
-			while ((writeByteLength != 0) & retVal)
+			try
 			{
-				// partial sector handling
-				uint sectorOffset = address & addressMask;
-				uint endIndex = c_sectorSize;
-				if (writeByteLength < c_sectorSize || sectorOffset != 0)
-				{
-					endIndex = Math.Min(writeByteLength, (c_sectorSize - sectorOffset)); // Process at most 128KByte per iteration
 
-					// read full sector to be erased into buffer
-					retVal = Read(new ArraySegment<Int32>(writeBuff), address & ~addressMask);
+				while ((writeByteLength != 0) & retVal)
+				{
+					// partial sector handling
+					uint sectorOffset = address & addressMask;
+					uint endIndex = c_sectorSize;
+					if (writeByteLength < c_sectorSize || sectorOffset != 0)
+					{
+						endIndex = Math.Min(writeByteLength, (c_sectorSize - sectorOffset)); // Process at most 128KByte per iteration
+
+						// read full sector to be erased into buffer
+						retVal = Read(new ArraySegment<Int32>(writeBuff), address & ~addressMask);
+						if (!retVal)
+							break;
+					}
+
+					if (useBuff)
+					{
+						Buffer.BlockCopy(buffer.Array, (int)offset, writeBuff, (int)(sectorOffset), (int)endIndex);
+						fifoOffset = 0;
+					}
+
+					// handle sector
+					uint sectorIndex = GetSectorNumber(address);
+					retVal = EraseSector(sectorIndex, 1);
 					if (!retVal)
 						break;
+					retVal = WriteSector(sectorIndex, writeBuff, fifoOffset);
+					if (!retVal)
+						break;
+
+					fifoOffset = fifoOffset + 32 * 1024;
+					address = GetSectorAddress(sectorIndex + 1);
+					offset = offset + endIndex;
+					writeByteLength = writeByteLength - endIndex;
 				}
-
-				if (useBuff)
-				{
-					Buffer.BlockCopy(buffer.Array, (int)offset, writeBuff, (int)(sectorOffset), (int)endIndex);
-					fifoOffset = 0;
-				}
-
-				// handle sector
-				uint sectorIndex = GetSectorNumber(address);
-				retVal = EraseSector(sectorIndex, 1);
-				if (!retVal)
-					break;
-				retVal = WriteSector(sectorIndex, writeBuff, fifoOffset);
-				if (!retVal)
-					break;
-
-				fifoOffset = fifoOffset + 32 * 1024;
-				address = GetSectorAddress(sectorIndex + 1);
-				offset = offset + endIndex;
-				writeByteLength = writeByteLength - endIndex;
+				return retVal;
 			}
-			this.RestoreMux(muxConn);
-			return retVal;
+			finally
+			{
+				this.RestoreMux(muxConn);
+			}
 		}
 
 		private void BeginOperation(uint length, uint address, TxFpga.FlashOpCode opCode)
