@@ -21,11 +21,7 @@ namespace Agilent.CommonBaseband.HWControl
 
 		public Apd()
 		{
-			m_Initialized = false;
-			m_Available = false;
-			m_FeldsparOffsetOutA = 0;
-			m_IShift = 0;
-			m_ApdRunning = false;
+			Reset();
 		}
 
 		public void Reset()
